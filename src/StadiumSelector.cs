@@ -18,7 +18,7 @@ namespace CarSoccer
             {
                 // Seeding with the room name hash lets all clients pick the same index; offline
                 // uses the unseeded random state.
-                Random.InitState(PhotonNetwork.room.Name.GetHashCode());
+                Random.InitState(System.Linq.Enumerable.Aggregate(PhotonNetwork.room.Name, 0, (h, c) => h * 31 + c));
             }
             int idx = Random.Range(0,StadiumModels.Length);
             for(int i = 0;i < StadiumModels.Length;++i)

@@ -1,0 +1,8 @@
+namespace CarSoccer
+{
+    public enum Team : byte
+    {
+        Blue,
+        Orange
+    }
+}

@@ -1,0 +1,119 @@
+// Stand-in for PUN classic's players, rooms, streams and small types.
+using System;
+using System.Collections.Generic;
+using ExitGames.Client.Photon;
+
+public class PhotonPlayer
+{
+    public int ID { get; internal set; }
+    public string NickName { get; set; }
+    public Hashtable CustomProperties { get; } = new Hashtable();
+    public bool IsLocal { get; }
+
+    internal PhotonPlayer(bool isLocal, int id, string nickName)
+    {
+        IsLocal = isLocal;
+        ID = id;
+        NickName = nickName;
+    }
+
+    // Merged at once here and sent to the others.
+    public void SetCustomProperties(Hashtable propertiesToSet)
+    {
+        PhotonNetwork.Merge(CustomProperties, propertiesToSet);
+        PhotonNetwork.Send(Wire.PlayerProps, ID, propertiesToSet);
+    }
+
+    public static PhotonPlayer Find(int ID)
+    {
+        return PhotonNetwork.room == null ? null : PhotonNetwork.room.players.Find(p => p.ID == ID);
+    }
+
+    public override string ToString()
+    {
+        return "#" + ID + " '" + NickName + "'";
+    }
+}
+
+public class Room
+{
+    internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
+    bool m_Open = true;
+
+    public string Name { get; }
+    public int MaxPlayers { get; }
+    public Hashtable CustomProperties { get; } = new Hashtable();
+
+    internal Room(string name, int maxPlayers)
+    {
+        Name = name;
+        MaxPlayers = maxPlayers;
+    }
+
+    public bool IsOpen
+    {
+        get { return m_Open; }
+        set { m_Open = value; PhotonNetwork.Send(Wire.Open, value); }
+    }
+
+    // Offline the set applies at once. Online the server applies it only where the room still holds the
+    // expected values and sends it to every client, which then calls OnPhotonCustomRoomPropertiesChanged.
+    public void SetCustomProperties(Hashtable propertiesToSet, Hashtable expectedValues = null)
+    {
+        if (PhotonNetwork.offlineMode || expectedValues == null)
+            PhotonNetwork.Merge(CustomProperties, propertiesToSet);
+        if (PhotonNetwork.offlineMode)
+            PhotonNetwork.Call("OnPhotonCustomRoomPropertiesChanged", propertiesToSet);
+        PhotonNetwork.Send(Wire.RoomProps, propertiesToSet, expectedValues);
+    }
+}
+
+public class RoomOptions
+{
+    public byte MaxPlayers;
+}
+
+public class TypedLobby
+{
+}
+
+public class PhotonStream
+{
+    internal readonly List<object> data;
+    int m_Read;
+
+    internal PhotonStream(bool write, List<object> values)
+    {
+        isWriting = write;
+        data = values;
+    }
+
+    public bool isWriting { get; }
+    public bool isReading { get { return !isWriting; } }
+
+    public void SendNext(object obj)
+    {
+        data.Add(obj);
+    }
+
+    public object ReceiveNext()
+    {
+        return data[m_Read++];
+    }
+}
+
+public struct PhotonMessageInfo
+{
+    public double timestamp;
+}
+
+public enum PhotonTargets { All, AllViaServer }
+
+public enum OwnershipOption { Fixed, Takeover }
+
+public enum DisconnectCause { ExceptionOnConnect, Exception }
+
+[AttributeUsage(AttributeTargets.Method)]
+public class PunRPC : Attribute
+{
+}
