@@ -98,7 +98,6 @@ public static class PhotonNetwork
         {
             var go = new GameObject("PhotonMono");
             Object.DontDestroyOnLoad(go);
-            go.SetActive(false); go.SetActive(true); // TEMP engine workaround
             handler = go.AddComponent<Handler>();
         }
         var settings = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "PhotonServerSettings.json"))).RootElement;

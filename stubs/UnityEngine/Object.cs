@@ -75,6 +75,7 @@ namespace UnityEngine
             m_Held = Engine.s_Mode == 1;
             Attach((Component)Activator.CreateInstance(transformType, true));
             if (!m_Asset) Engine.s_Objects.Add(this);
+            if (Engine.s_Mode == 0) Engine.Refresh(this);
         }
 
         public Transform transform { get { return (Transform)m_Components[0]; } }
