@@ -166,6 +166,8 @@ public static class Program
         if (BallTakeover.Instance)
             o.WriteLine(string.Format(Inv, "ball: at {0} speed {1:0.0}", BallTakeover.Instance.transform.position,
                 BallTakeover.Instance.GetComponent<Rigidbody>().velocity.magnitude));
+        foreach (var p in Object.FindObjectsOfType<BoostPickup>())
+            o.WriteLine("pickup: at " + p.transform.position);
         o.Flush();
     }
 }

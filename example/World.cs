@@ -143,23 +143,21 @@ static class World
             Model("Stadium1", selector, new Vector3(0, -0.5f, 0), new Vector3(64, 1, 112)).gameObject,
             Model("Stadium2", selector, new Vector3(0, -0.5f, 0), new Vector3(64, 1, 112)).gameObject };
 
-        // The pitch: 60 x 90 inside walls 20 high, a goal mouth 14 wide and 6 high at each end.
+        // The pitch: 60 x 90 under a roof at 20, in walls 10 thick (a fast ball cannot pass their middle in one
+        // step); each goal is a hollow 14 wide, 6 high and 8 deep in its end wall.
         var pitch = Go("Pitch");
-        Wall(pitch, -31, 10, 0, 2, 20, 96);
-        Wall(pitch, 31, 10, 0, 2, 20, 96);
-        Wall(pitch, 0, 31, 0, 64, 2, 112);
+        Wall(pitch, -35, 10, 0, 10, 20, 130);
+        Wall(pitch, 35, 10, 0, 10, 20, 130);
+        Wall(pitch, 0, 25, 0, 80, 10, 130);
         foreach (int s in new[] { -1, 1 })
         {
-            Wall(pitch, -19.5f, 10, 46 * s, 25, 20, 2);
-            Wall(pitch, 19.5f, 10, 46 * s, 25, 20, 2);
-            Wall(pitch, 0, 13, 46 * s, 14, 14, 2);
-            Wall(pitch, -8, 3, 49.5f * s, 2, 6, 9);
-            Wall(pitch, 8, 3, 49.5f * s, 2, 6, 9);
-            Wall(pitch, 0, 3, 55 * s, 18, 6, 2);
-            Wall(pitch, 0, 7, 49.5f * s, 18, 2, 9);
-            var goal = Go(s < 0 ? "BlueGoal" : "OrangeGoal", null, new Vector3(0, 3, 50.5f * s));
+            Wall(pitch, -23.5f, 10, 50 * s, 33, 20, 10);
+            Wall(pitch, 23.5f, 10, 50 * s, 33, 20, 10);
+            Wall(pitch, 0, 13, 50 * s, 14, 14, 10);
+            Wall(pitch, 0, 3, 58 * s, 14, 6, 10);
+            var goal = Go(s < 0 ? "BlueGoal" : "OrangeGoal", null, new Vector3(0, 3, 50 * s));
             var box = goal.AddComponent<BoxCollider>();
-            box.size = new Vector3(14, 6, 7);
+            box.size = new Vector3(14, 6, 6);
             box.isTrigger = true;
             goal.AddComponent<GoalTrigger>().Team = s < 0 ? Team.Blue : Team.Orange;
         }

@@ -185,7 +185,7 @@ namespace CarSoccer
 			{
 				// The upward push is applied at an offset point to the side, so it makes a torque
 				// that rolls the car back over.
-				m_Rigidbody.AddForceAtPosition(transform.up * FlipVelocity * -1, transform.right, ForceMode.VelocityChange);
+				m_Rigidbody.AddForceAtPosition(transform.up * FlipVelocity * -1, transform.position + transform.right, ForceMode.VelocityChange);
 				m_FlipCheckStartTime = float.MaxValue;
 			}
 		}
@@ -244,7 +244,7 @@ namespace CarSoccer
 			{
 				// A double jump uses 70% of the upward velocity and uses up the double jump. A
 				// first upward jump grants one.
-				m_Rigidbody.AddForce(transform.up * NoGasJumpVelocity * (doubleJump ? 0.7f : 1), ForceMode.VelocityChange);
+				m_Rigidbody.AddForce(transform.up * NoGasJumpVelocity * (doubleJump ? 0f : 1), ForceMode.VelocityChange);
 				m_CanDoubleJump = !doubleJump;
 			}
 			else

@@ -38,8 +38,8 @@ public class SCC_Drivetrain : MonoBehaviour
         float push = (speed < maximumSpeed ? processedGas * engineTorque : 0)
             - (speed > -maximumSpeed / 3 ? Mathf.Clamp(inputBrake, 0, 1) * brakeTorque : 0);
         body.AddForce(transform.forward * push);
-        // Yaw rate of a 2.5 m wheelbase at this steering angle and speed.
-        float yaw = speed * System.MathF.Tan(steer * System.MathF.PI / 180) / 2.5f;
+        // Yaw rate of a 2.5 m wheelbase at this steering angle and speed; wheels spinning at a standstill turn it as at 2 m/s.
+        float yaw = (Mathf.Abs(speed) < 2 && push != 0 ? System.MathF.Sign(push) * 2 : speed) * System.MathF.Tan(steer * System.MathF.PI / 180) / 2.5f;
         Vector3 up = transform.up, right = transform.right;
         body.angularVelocity += up * (yaw - Vector3.Dot(body.angularVelocity, up));
         body.velocity -= right * (Vector3.Dot(body.velocity, right) * Mathf.Clamp(10 * Time.fixedDeltaTime, 0, 1));

@@ -37,6 +37,8 @@ namespace UnityEngine
             if (useGravity) velocity += Physics.gravity * dt;
             velocity *= Mathf.Clamp01(1f - drag * dt);
             angularVelocity *= Mathf.Clamp01(1f - angularDrag * dt);
+            // Unity's default maxAngularVelocity.
+            if (angularVelocity.magnitude > 7f) angularVelocity = angularVelocity.normalized * 7f;
             transform.position += velocity * dt;
             float w = angularVelocity.magnitude;
             if (w > 0f) transform.rotation = Quaternion.AngleAxis(w * dt * Mathf.Rad2Deg, angularVelocity / w) * transform.rotation;
