@@ -244,7 +244,7 @@ namespace CarSoccer
 			{
 				// A double jump uses 70% of the upward velocity and uses up the double jump. A
 				// first upward jump grants one.
-				m_Rigidbody.AddForce(transform.up * NoGasJumpVelocity * (doubleJump ? 0f : 1), ForceMode.VelocityChange);
+				m_Rigidbody.AddForce(transform.up * NoGasJumpVelocity * (doubleJump ? 0.7f : 1), ForceMode.VelocityChange);
 				m_CanDoubleJump = !doubleJump;
 			}
 			else

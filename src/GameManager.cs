@@ -134,7 +134,7 @@ namespace CarSoccer
             // pauseStatus is true if app going to background, false if coming from background
             if (pauseStatus && !PhotonNetwork.offlineMode)
             {
-                //LoadMainMenuScene();
+                LoadMainMenuScene();
             }
         }
 

@@ -76,7 +76,7 @@ static class Game
     public static string Text(string name) { return Get<Text>(name).text; }
     public static Transform Ball { get { return BallTakeover.Instance.transform; } }
     public static AIDriver[] Bots { get { return Object.FindObjectsOfType<AIDriver>().Where(a => a.enabled).ToArray(); } }
-    // Takes the bots off the pitch so that only the player's car moves.
+    // Takes the bots off the pitch and the ball out of the way: only the player's car moves.
     public static void Solo()
     {
         foreach (var b in Bots) b.gameObject.SetActive(false);
@@ -230,7 +230,7 @@ public class OfflineTests
                 My.transform.position = new Vector3(0, 2, -30);
                 My.transform.rotation = Quaternion.Euler(0, 0, 180);
                 Body(My).velocity = Body(My).angularVelocity = Vector3.zero;
-            }), "wait 1.25", Do(() => Assert.True(My.transform.position.y > 2.3f)));
+            }), "wait 8", Do(() => Assert.True(My.transform.up.y > 0.7f, My.transform.up.ToString())));
     }
 
     [Fact]
@@ -244,7 +244,7 @@ public class OfflineTests
             Assert.Equal(1, Get<Image>("NitroFill").fillAmount);
         }), "press Nitro", "wait 1", Do(() =>
         {
-            Assert.Equal(2 / 3f, Get<Image>("NitroFill").fillAmount, 1);
+            Assert.InRange(Get<Image>("NitroFill").fillAmount, 0.6f, 0.7f);
             Assert.True(Body(My).velocity.magnitude > 15);
             Assert.True(My.transform.Find("Nitro").gameObject.activeSelf);
         }), "wait 2.2", Do(() => Assert.False(GameObject.Find("NitroBar"))));

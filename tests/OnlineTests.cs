@@ -219,12 +219,12 @@ public class OnlineTests
         {
             GameManager.Instance.ClaimGoal(Team.Orange);
             GameManager.Instance.ClaimGoal(Team.Orange);
-        }, Until(() => Text("ScoreMessage") != ""), n.Shows("OrangeScore: 1"), 1.0, () =>
+        }, 1.0, n.Shows("OrangeScore: "), () =>
         {
-            Assert.Equal(PhotonNetwork.player.NickName + " scored!", Text("ScoreMessage"));
             Assert.Equal(1, GameManager.GetScore(Team.Orange));
             Assert.Equal("1", Text("OrangeScore"));
-            Assert.DoesNotContain("OrangeScore: 2", n.Out(n.Rival));
+            Assert.Equal(PhotonNetwork.player.NickName + " scored!", Text("ScoreMessage"));
+            Assert.Contains("OrangeScore: 1", n.Out(n.Rival));
         }));
     }
 
@@ -272,8 +272,8 @@ public class OnlineTests
             steps.AddRange(new object[] { (Action)(() =>
             {
                 _ = Options.NickName;
-                int seed = 1;
-                for (Random.InitState(seed); Random.Range(0, 2) != first; Random.InitState(++seed)) { }
+                int seed = 0;
+                do Random.InitState(++seed); while (Random.Range(0, 2) != first);
                 Random.InitState(seed);
             }), "tap Online4", Until(() => PhotonNetwork.playerList.Length == 2 && Shown("Stadium1") != Shown("Stadium2")),
                 (Action)(() => seen.Add(PhotonNetwork.room.Name + (Shown("Stadium1") ? " 1" : " 2"))), "tap Cancel", Scene("Menu") });

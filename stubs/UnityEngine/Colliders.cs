@@ -61,6 +61,7 @@ namespace UnityEngine
             {
                 Shape();
                 float bottom = m_C.y - m_R;
+                if (transform.up.y < 0.5f) return false;
                 if (bottom <= 0.1f) return true;
                 foreach (var c in Physics.s_Colliders)
                 {
