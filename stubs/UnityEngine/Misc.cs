@@ -91,7 +91,7 @@ namespace UnityEngine
                 if (string.IsNullOrEmpty(s_File)) s_File = Path.Combine(Directory.GetCurrentDirectory(), "PlayerPrefs.txt");
                 s_Store = File.Exists(s_File) ? JsonSerializer.Deserialize<Store>(File.ReadAllText(s_File)) : new Store();
                 // Unity also writes the prefs when the application quits.
-                AppDomain.CurrentDomain.ProcessExit += (s, e) => { try { Save(); } catch (Exception) { } };
+                AppDomain.CurrentDomain.ProcessExit += (s, e) => Save();
                 return s_Store;
             }
         }
