@@ -1,7 +1,6 @@
 // The device: runs the frames, takes a player's taps from standard input and prints the screen.
 using System;
 using System.Collections.Concurrent;
-using System.Collections.Generic;
 using System.Diagnostics;
 using System.Globalization;
 using System.IO;
@@ -115,10 +114,10 @@ public static class Program
                     button.onClick.Invoke();
                 break;
             case "press":
-                foreach (var h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(new PointerEventData(null));
+                foreach (var h in go.GetComponents<IPointerDownHandler>()) h.OnPointerDown(new PointerEventData());
                 break;
             case "release":
-                foreach (var h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(new PointerEventData(null));
+                foreach (var h in go.GetComponents<IPointerUpHandler>()) h.OnPointerUp(new PointerEventData());
                 break;
             case "type":
                 var field = go.GetComponent<InputField>();

@@ -66,10 +66,10 @@ static class World
 
     static AudioClip[] Clips(string name) { return new[] { new AudioClip { name = name } }; }
 
-    static void Wall(object parent, float x, float y, float z, float sx, float sy, float sz, string tag = "Stadium")
+    static void Wall(object parent, float x, float y, float z, float sx, float sy, float sz)
     {
         var go = Go("Wall", parent, new Vector3(x, y, z));
-        go.tag = tag;
+        go.tag = "Stadium";
         go.AddComponent<BoxCollider>().size = new Vector3(sx, sy, sz);
     }
 
@@ -293,7 +293,7 @@ static class World
             var wheel = go.AddComponent<SCC_Wheel>();
             wheel.wheelCollider = collider;
             wheel.wheelModel = Go("Model", go).transform;
-            wheels.Add(new SCC_Drivetrain.SCC_Wheels { wheelCollider = wheel, isSteering = z > 0, steeringAngle = 30 });
+            wheels.Add(new SCC_Drivetrain.SCC_Wheels { wheelCollider = wheel, isSteering = z > 0 });
         }
         drivetrain.wheels = wheels.ToArray();
         Go("Nitro", car, new Vector3(0, 0.6f, -2)).AddComponent<ParticleSystem>();

@@ -10,7 +10,7 @@ namespace Cinemachine
         void LateUpdate()
         {
             var cam = FindObjectOfType<CinemachineFreeLook>();
-            if (!cam || !cam.Follow || !cam.LookAt)
+            if (!cam.Follow || !cam.LookAt)
                 return;
             transform.position = cam.Follow.position;
             transform.rotation = Quaternion.LookRotation(cam.LookAt.position - transform.position,

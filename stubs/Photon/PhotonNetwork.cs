@@ -107,7 +107,7 @@ public static class PhotonNetwork
         new Thread(() =>
         {
             try { c.Tcp.Connect(address, port); c.Tcp.NoDelay = true; }
-            catch (Exception) { c.Queue.Enqueue(new byte[0]); return; }
+            catch (Exception) { c.Queue.Enqueue(null); return; }
             try
             {
                 var r = new BinaryReader(c.Tcp.GetStream());
@@ -214,7 +214,7 @@ public static class PhotonNetwork
 
     static void Receive(byte[] body)
     {
-        if (body == null || body.Length == 0)
+        if (body == null)
         {
             bool wasUp = conn.Up;
             Drop();

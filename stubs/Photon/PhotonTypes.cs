@@ -38,7 +38,6 @@ public class PhotonPlayer
 public class Room
 {
     internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
-    bool m_Open = true;
 
     public string Name { get; }
     public int MaxPlayers { get; }
@@ -52,8 +51,7 @@ public class Room
 
     public bool IsOpen
     {
-        get { return m_Open; }
-        set { m_Open = value; PhotonNetwork.Send(Wire.Open, value); }
+        set { PhotonNetwork.Send(Wire.Open, value); }
     }
 
     // Offline the set applies at once. Online the server applies it only where the room still holds the

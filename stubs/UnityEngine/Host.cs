@@ -199,8 +199,7 @@ namespace UnityEngine
         // Object.Instantiate: copies the hierarchy, its serialized fields and the references into it.
         internal static Object Clone(Object original, Vector3? position, Quaternion rotation)
         {
-            var src = original as GameObject ?? (original as Component)?.gameObject;
-            if (src == null) return original.Copy();
+            var src = original as GameObject ?? ((Component)original).gameObject;
             var map = new Dictionary<object, object>(ReferenceEqualityComparer.Instance);
             var pairs = new List<(Component, Component)>();
             int mode = s_Mode;

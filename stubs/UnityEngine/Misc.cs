@@ -15,7 +15,7 @@ namespace UnityEngine
 
         public static float time { get { return (float)(s_InFixed ? s_Fixed : s_Time); } }
         public static float deltaTime { get { return s_InFixed ? fixedDeltaTime : s_Delta; } }
-        public static float fixedDeltaTime { get; set; } = 0.02f;
+        public static float fixedDeltaTime { get; } = 0.02f;
         public static float timeScale { get; set; } = 1f;
         public static float realtimeSinceStartup { get { return (float)s_Real; } }
     }
@@ -52,7 +52,7 @@ namespace UnityEngine
                 try { return build(); } finally { Engine.s_Mode = mode; }
             }
             string file = Path.Combine(AppContext.BaseDirectory, "Resources", path);
-            if (typeof(ScriptableObject).IsAssignableFrom(type) && !type.IsAbstract && File.Exists(file + ".json"))
+            if (typeof(ScriptableObject).IsAssignableFrom(type) && File.Exists(file + ".json"))
             {
                 var so = (Object)Activator.CreateInstance(type, true);
                 so.name = Path.GetFileName(path);
@@ -196,8 +196,7 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Field)]
     public class RangeAttribute : Attribute
     {
-        public readonly float min, max;
-        public RangeAttribute(float min, float max) { this.min = min; this.max = max; }
+        public RangeAttribute(float min, float max) { }
     }
 
     [AttributeUsage(AttributeTargets.Class)]

@@ -29,8 +29,6 @@ namespace UnityEngine
             return (T)Engine.Clone(original, position, rotation);
         }
 
-        internal Object Copy() { return (Object)MemberwiseClone(); }
-
         public static void Destroy(Object obj) { if (obj) Engine.s_Destroy.Add(obj); }
 
         public static void DontDestroyOnLoad(Object target)
@@ -179,7 +177,6 @@ namespace UnityEngine
         public GameObject gameObject { get { return m_GameObject; } }
         public Transform transform { get { return m_GameObject.transform; } }
         public override string name { get { return m_GameObject.name; } set { m_GameObject.name = value; } }
-        public string tag { get { return m_GameObject.tag; } set { m_GameObject.tag = value; } }
 
         public T GetComponent<T>() { return m_GameObject.GetComponent<T>(); }
         public T[] GetComponents<T>() { return m_GameObject.GetComponents<T>(); }

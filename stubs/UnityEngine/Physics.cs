@@ -6,9 +6,8 @@ namespace UnityEngine
 {
     public static class Physics
     {
-        public static Vector3 gravity { get; set; } = new Vector3(0f, -9.81f, 0f);
+        public static Vector3 gravity { get; } = new Vector3(0f, -9.81f, 0f);
 
-        internal static float s_Step = 0.02f;
         internal static List<Collider> s_Colliders = new List<Collider>();
         static HashSet<(Collider, Collider)> s_Triggers = new HashSet<(Collider, Collider)>(), s_Touches = new HashSet<(Collider, Collider)>();
         static List<(GameObject, string, object)> s_Messages = new List<(GameObject, string, object)>();
@@ -22,7 +21,6 @@ namespace UnityEngine
 
         static float Get(Vector3 v, int k) { return k == 0 ? v.x : k == 1 ? v.y : v.z; }
         static Vector3 Axis(int k, float s) { return k == 0 ? new Vector3(s, 0f, 0f) : k == 1 ? new Vector3(0f, s, 0f) : new Vector3(0f, 0f, s); }
-        static bool Dynamic(Rigidbody b) { return b != null && !b.isKinematic; }
         static Vector3 Velocity(Collider c) { return c.m_Body != null ? c.m_Body.velocity : Vector3.zero; }
 
         static void Move(Rigidbody b, Vector3 delta)
@@ -54,9 +52,8 @@ namespace UnityEngine
 
         internal static void Simulate(float step)
         {
-            s_Step = step;
             var bodies = Object.FindObjectsOfType<Rigidbody>();
-            foreach (var b in bodies) if (!b.isKinematic) b.Step(step);
+            foreach (var b in bodies) b.Step(step);
             s_Colliders.Clear();
             foreach (var c in Object.FindObjectsOfType<Collider>())
             {
@@ -68,7 +65,6 @@ namespace UnityEngine
 
             foreach (var b in bodies)
             {
-                if (b.isKinematic) continue;
                 float low = float.MaxValue;
                 bool ball = false;
                 foreach (var c in s_Colliders)
@@ -103,7 +99,7 @@ namespace UnityEngine
                     continue;
                 }
                 Rigidbody ra = a.m_Body, rb = b.m_Body;
-                bool da = Dynamic(ra), db = Dynamic(rb);
+                bool da = ra != null, db = rb != null;
                 if (!da && !db) continue;
                 touches.Add(key);
                 if (!s_Touches.Contains(key))

@@ -6,7 +6,7 @@ namespace UnityEngine
     public class Rigidbody : Component
     {
         public float mass = 1f, drag, angularDrag = 0.05f;
-        public bool useGravity = true, isKinematic;
+        public bool useGravity = true;
         public Vector3 velocity, angularVelocity;
 
         public Vector3 position { get { return transform.position; } set { transform.position = value; } }
@@ -16,8 +16,8 @@ namespace UnityEngine
         {
             switch (mode)
             {
-                case ForceMode.Force: return f * (Physics.s_Step / mass);
-                case ForceMode.Acceleration: return f * Physics.s_Step;
+                case ForceMode.Force: return f * (Time.fixedDeltaTime / mass);
+                case ForceMode.Acceleration: return f * Time.fixedDeltaTime;
                 case ForceMode.Impulse: return f / mass;
                 default: return f;
             }
