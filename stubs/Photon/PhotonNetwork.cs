@@ -74,8 +74,7 @@ public static class PhotonNetwork
             if (value == offline)
                 return;
             offline = value;
-            room = null;
-            player.ID = -1;
+            Drop();
         }
     }
 
