@@ -15,8 +15,8 @@ using Object = UnityEngine.Object;
 
 public static class Program
 {
-    const float Step = 1 / 60f;
-    static readonly CultureInfo Inv = CultureInfo.InvariantCulture;
+    const float kStep = 1 / 60f;
+    static readonly CultureInfo s_InvariantCulture = CultureInfo.InvariantCulture;
 
     public static void Register()
     {
@@ -26,7 +26,7 @@ public static class Program
     public static void Run(TextReader input, bool realTime)
     {
         SceneManager.LoadScene("Menu");
-        Host.Frame(Step);
+        Host.Frame(kStep);
         if (realTime)
             RunRealTime(input);
         else
@@ -36,7 +36,7 @@ public static class Program
                 if (wait < 0)
                     Execute(line);
                 for (int i = (int)Math.Round(wait * 60); i > 0; i--)
-                    Host.Frame(Step);
+                    Host.Frame(kStep);
             }
         PhotonNetwork.Disconnect();
     }
@@ -75,7 +75,7 @@ public static class Program
             double now = clock.Elapsed.TotalSeconds;
             Host.Frame((float)Math.Min(now - last, 0.1));
             last = now;
-            int sleep = (int)((last + Step - clock.Elapsed.TotalSeconds) * 1000);
+            int sleep = (int)((last + kStep - clock.Elapsed.TotalSeconds) * 1000);
             if (sleep > 0)
                 Thread.Sleep(sleep);
         }
@@ -86,7 +86,7 @@ public static class Program
     static float Wait(string line)
     {
         var w = line.Trim().Split(' ', 2);
-        return w[0] == "wait" && w.Length == 2 ? float.Parse(w[1], Inv) : -1;
+        return w[0] == "wait" && w.Length == 2 ? float.Parse(w[1], s_InvariantCulture) : -1;
     }
 
     static void Execute(string line)
@@ -96,8 +96,13 @@ public static class Program
             return;
         switch (w[0])
         {
-            case "screen": Screen(); return;
-            case "pause": case "resume": Pause(w[0] == "pause"); return;
+            case "screen":
+                Screen();
+                return;
+            case "pause":
+            case "resume":
+                Pause(w[0] == "pause");
+                return;
         }
         var go = w.Length > 1 ? GameObject.Find(w[1]) : null;
         if (!go)
@@ -127,9 +132,9 @@ public static class Program
             case "set":
                 var slider = go.GetComponent<Slider>();
                 if (slider)
-                    slider.value = float.Parse(value, Inv);
+                    slider.value = float.Parse(value, s_InvariantCulture);
                 else
-                    go.GetComponent<Dropdown>().value = int.Parse(value, Inv);
+                    go.GetComponent<Dropdown>().value = int.Parse(value, s_InvariantCulture);
                 break;
             default:
                 Console.Error.WriteLine("unknown command: " + line);
@@ -154,16 +159,18 @@ public static class Program
         foreach (var f in Object.FindObjectsOfType<InputField>())
             o.WriteLine(f.name + ": " + f.text);
         foreach (var s in Object.FindObjectsOfType<Slider>())
-            o.WriteLine(s.name + ": " + s.value.ToString("0.##", Inv));
+            o.WriteLine(s.name + ": " + s.value.ToString("0.##", s_InvariantCulture));
         foreach (var d in Object.FindObjectsOfType<Dropdown>())
             o.WriteLine(d.name + ": " + (d.value >= 0 && d.value < d.options.Count ? d.options[d.value].text : "-"));
         var buttons = Object.FindObjectsOfType<Button>().Select(b => b.name + (b.interactable ? "" : "[disabled]"));
         o.WriteLine("buttons: " + string.Join(" ", buttons));
+        foreach (var s in Object.FindObjectsOfType<StadiumSelector>())
+            o.WriteLine("stadium: " + string.Join(" ", s.StadiumModels.Where(m => m.activeSelf).Select(m => m.name)));
         foreach (var c in Object.FindObjectsOfType<CarController>())
-            o.WriteLine(string.Format(Inv, "car {0}: {1} {2} at {3} facing {4} speed {5:0.0}", c.name, c.photonView.OwnerName(),
+            o.WriteLine(string.Format(s_InvariantCulture, "car {0}: {1} {2} at {3} facing {4} speed {5:0.0}", c.name, c.photonView.OwnerName(),
                 c.Team, c.transform.position, c.transform.forward, c.GetComponent<Rigidbody>().velocity.magnitude));
         if (BallTakeover.Instance)
-            o.WriteLine(string.Format(Inv, "ball: at {0} speed {1:0.0}", BallTakeover.Instance.transform.position,
+            o.WriteLine(string.Format(s_InvariantCulture, "ball: at {0} speed {1:0.0}", BallTakeover.Instance.transform.position,
                 BallTakeover.Instance.GetComponent<Rigidbody>().velocity.magnitude));
         foreach (var p in Object.FindObjectsOfType<BoostPickup>())
             o.WriteLine("pickup: at " + p.transform.position);

@@ -8,11 +8,11 @@ using UnityEngine.UI;
 
 static class World
 {
-    const int BallLayer = 8;
+    const int kBallLayer = 8;
 
     public static void Register()
     {
-        Host.AddLayer(BallLayer, "Ball");
+        Host.AddLayer(kBallLayer, "Ball");
         Host.AddScene("Menu", Menu);
         Host.AddScene("MainScene", MainScene);
         Host.AddScene("ErrorScene", ErrorScene);
@@ -64,6 +64,16 @@ static class World
         return r;
     }
 
+    // A button that closes one panel and opens another.
+    static Action Swap(GameObject from, GameObject to)
+    {
+        return () =>
+        {
+            from.SetActive(false);
+            to.SetActive(true);
+        };
+    }
+
     static AudioClip[] Clips(string name) { return new[] { new AudioClip { name = name } }; }
 
     static void Wall(object parent, float x, float y, float z, float sx, float sy, float sz)
@@ -97,8 +107,8 @@ static class World
         Btn("Prev", cars, ui.Prev);
         Btn("Next", cars, ui.Next);
         ui.PurchaseButtonText = Label("PurchaseText", Btn("Purchase", cars, ui.Purchase));
-        ui.BackButtonText = Label("BackText", Btn("Back", cars, () => { cars.SetActive(false); main.SetActive(true); }));
-        Btn("Cars", main, () => { main.SetActive(false); cars.SetActive(true); });
+        ui.BackButtonText = Label("BackText", Btn("Back", cars, Swap(cars, main)));
+        Btn("Cars", main, Swap(main, cars));
 
         var panel = Go("OptionsPanel", canvas, active: false);
         var options = panel.AddComponent<Options>();
@@ -108,8 +118,8 @@ static class World
         var field = nick.AddComponent<InputField>();
         var nickField = nick.AddComponent<NickNameField>();
         field.onEndEdit.AddListener(s => nickField.SaveNick());
-        Btn("Close", panel, () => { panel.SetActive(false); main.SetActive(true); });
-        Btn("Options", main, () => { main.SetActive(false); panel.SetActive(true); });
+        Btn("Close", panel, Swap(panel, main));
+        Btn("Options", main, Swap(main, panel));
 
         Btn("Facebook", main, social.OpenFacebook);
         Btn("Youtube", main, social.OpenYoutube);
@@ -233,12 +243,10 @@ static class World
         Btn("Quit", pause, gm.LoadMenuScene);
         Btn("Pause", canvas, () => pause.SetActive(true));
 
-        // PlayerNameUI is internal to the game's assembly, so it is added by its type.
         var label = Go("NameLabel", canvas);
         label.AddComponent<RectTransform>();
         label.AddComponent<Image>();
-        var nameUI = typeof(GameObject).GetMethod("AddComponent", Type.EmptyTypes).MakeGenericMethod(typeof(GameManager).Assembly.GetType("CarSoccer.PlayerNameUI")).Invoke(label, null);
-        nameUI.GetType().GetField("Offset").SetValue(nameUI, new Vector3(0, 2.5f, 0));
+        label.AddComponent<PlayerNameUI>().Offset = new Vector3(0, 2.5f, 0);
         Label("Nick", label);
         var clone = Go("NameLabels", canvas).AddComponent<CloneObject>();
         clone.Object = label;
@@ -305,7 +313,7 @@ static class World
     {
         var ball = Go("football");
         ball.tag = "Ball";
-        ball.layer = BallLayer;
+        ball.layer = kBallLayer;
         ball.AddComponent<SphereCollider>().radius = 1.2f;
         var body = ball.AddComponent<Rigidbody>();
         body.drag = 0.3f;

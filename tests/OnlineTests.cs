@@ -15,17 +15,16 @@ using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 using Object = UnityEngine.Object;
-using Random = UnityEngine.Random;
 
 // Online play on 127.0.0.1: this process is one client (frames in step with the clock, as the server's
 // time is real), the server stand-in and the other players are processes of the test's own build output.
 sealed class Net : IDisposable
 {
-    static readonly string Dir = AppContext.BaseDirectory, Settings = Path.Combine(Dir, "Resources", "PhotonServerSettings.json");
-    readonly string m_Settings = File.ReadAllText(Settings);
+    static readonly string s_Directory = AppContext.BaseDirectory, s_SettingsFile = Path.Combine(s_Directory, "Resources", "PhotonServerSettings.json");
+    readonly string m_Settings = File.ReadAllText(s_SettingsFile);
     readonly Dictionary<Process, StringBuilder> m_Out = new Dictionary<Process, StringBuilder>();
     readonly List<string> m_Prefs = new List<string>();
-    static readonly Stopwatch Clock = Stopwatch.StartNew();
+    static readonly Stopwatch s_Clock = Stopwatch.StartNew();
     public Process Server, Rival;
 
     // Starts the server with these arguments (none when null) on a free port the clients are pointed at.
@@ -36,18 +35,18 @@ sealed class Net : IDisposable
         l.Start();
         int port = ((IPEndPoint)l.LocalEndpoint).Port;
         l.Stop();
-        File.WriteAllText(Settings, "{\"address\":\"localhost\",\"port\":" + port + "}");
+        File.WriteAllText(s_SettingsFile, "{\"address\":\"localhost\",\"port\":" + port + "}");
         if (serverArgs == null)
             return;
         Server = Start("PhotonServer.dll", "--port " + port + " " + serverArgs, null);
-        var end = Clock.Elapsed.TotalSeconds + 20;
-        while (!Out(Server).Contains("listening") && Clock.Elapsed.TotalSeconds < end)
+        var end = s_Clock.Elapsed.TotalSeconds + 20;
+        while (!Out(Server).Contains("listening") && s_Clock.Elapsed.TotalSeconds < end)
             Thread.Sleep(20);
     }
 
     Process Start(string dll, string args, string prefs)
     {
-        var si = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", "\"" + Path.Combine(Dir, dll) + "\" " + args)
+        var si = new ProcessStartInfo(Environment.GetEnvironmentVariable("DOTNET_HOST_PATH") ?? "dotnet", "\"" + Path.Combine(s_Directory, dll) + "\" " + args)
             { RedirectStandardInput = true, RedirectStandardOutput = true, RedirectStandardError = true, UseShellExecute = false };
         if (prefs != null)
             si.Environment["PLAYERPREFS"] = prefs;
@@ -70,9 +69,13 @@ sealed class Net : IDisposable
         return p;
     }
 
-    public static void Send(Process p, string lines) { p.StandardInput.WriteLine(lines); p.StandardInput.Flush(); }
+    public static void Send(Process p, string lines)
+    {
+        p.StandardInput.WriteLine(lines);
+        p.StandardInput.Flush();
+    }
 
-    public string Out(Process p) { var o = m_Out[p]; lock (o) return o.ToString(); }
+    public string Out(Process p) { lock (m_Out[p]) return m_Out[p].ToString(); }
 
     // Until Rival's screen shows TEXT (asked for four times a second).
     public Func<bool> Shows(string text)
@@ -85,9 +88,9 @@ sealed class Net : IDisposable
                 lock (m_Out[p]) m_Out[p].Clear();
             else if (Out(p).Contains(text))
                 return true;
-            if (Clock.Elapsed.TotalSeconds > next)
+            if (s_Clock.Elapsed.TotalSeconds > next)
             {
-                next = Clock.Elapsed.TotalSeconds + 0.25;
+                next = s_Clock.Elapsed.TotalSeconds + 0.25;
                 Send(p, "screen");
             }
             return false;
@@ -120,7 +123,7 @@ sealed class Net : IDisposable
         {
             while (true)
             {
-                double now = Clock.Elapsed.TotalSeconds;
+                double now = s_Clock.Elapsed.TotalSeconds;
                 if (m_Until != null && !m_Until())
                 {
                     Assert.True(now < m_End, "timed out at step " + m_Step);
@@ -145,7 +148,7 @@ sealed class Net : IDisposable
                 else
                 {
                     m_End = now + Convert.ToDouble(s);
-                    m_Until = () => Clock.Elapsed.TotalSeconds >= m_End;
+                    m_Until = () => s_Clock.Elapsed.TotalSeconds >= m_End;
                     m_End++;
                 }
             }
@@ -157,10 +160,15 @@ sealed class Net : IDisposable
         PhotonNetwork.Disconnect();
         foreach (var p in m_Out.Keys)
         {
-            try { p.Kill(true); p.WaitForExit(5000); } catch (InvalidOperationException) { }
+            try
+            {
+                p.Kill(true);
+                p.WaitForExit(5000);
+            }
+            catch (InvalidOperationException) { }
             p.Dispose();
         }
-        File.WriteAllText(Settings, m_Settings);
+        File.WriteAllText(s_SettingsFile, m_Settings);
         foreach (var f in m_Prefs)
             File.Delete(f);
     }
@@ -171,7 +179,7 @@ public class OnlineTests
     static Func<bool> Until(Func<bool> f) { return f; }
     static Func<bool> Scene(string name) { return () => Application.loadedLevelName == name; }
     static bool Shown(string name) { return GameObject.Find(name); }
-    static string Text(string name) { var go = GameObject.Find(name); return go ? go.GetComponent<Text>().text : null; }
+    static string Text(string name) { return Shown(name) ? GameObject.Find(name).GetComponent<Text>().text : null; }
     static string[] Lines(string name) { return Object.FindObjectsOfType<Text>().Where(t => t.name == name).Select(t => t.text).OrderBy(t => t).ToArray(); }
     static CarController Remote { get { return Object.FindObjectsOfType<CarController>().FirstOrDefault(c => !c.IsMine); } }
 
@@ -265,20 +273,16 @@ public class OnlineTests
     public void Stadium_IsTheSameForEveryClientOfARoom()
     {
         using var n = new Net();
-        var seen = new List<string>();
-        var steps = new List<object> { (Action)(() => n.Player("Rival", "tap Online4")), Until(() => n.Out(n.Server).Contains("create room")) };
-        // This client joins Rival's room twice, from random states that would pick different models.
-        foreach (int first in new[] { 0, 1 })
-            steps.AddRange(new object[] { (Action)(() =>
-            {
-                _ = Options.NickName;
-                int seed = 0;
-                do Random.InitState(++seed); while (Random.Range(0, 2) != first);
-                Random.InitState(seed);
-            }), "tap Online4", Until(() => PhotonNetwork.playerList.Length == 2 && Shown("Stadium1") != Shown("Stadium2")),
-                (Action)(() => seen.Add(PhotonNetwork.room.Name + (Shown("Stadium1") ? " 1" : " 2"))), "tap Cancel", Scene("Menu") });
+        var steps = new List<object> { (Action)(() => n.Rival = n.Player("Rival", "")) };
+        // Six rooms: Rival makes each, this client joins it, and Rival's screen shows the model it picked.
+        foreach (int room in Enumerable.Range(1, 6))
+            steps.AddRange(new object[] { (Action)(() => Net.Send(n.Rival, "tap Online4")), Until(() => n.Out(n.Server).Contains("create room room" + room + " ")),
+                "tap Online4", Until(() => PhotonNetwork.playerList.Length == 2), n.Shows("stadium: "), (Action)(() =>
+                {
+                    Assert.Equal(Shown("Stadium1") ? "Stadium1" : "Stadium2", Regex.Matches(n.Out(n.Rival), "stadium: (.*)").Last().Groups[1].Value);
+                    Net.Send(n.Rival, "tap Cancel\nwait 0.5");
+                }), "tap Cancel", Until(() => Regex.Matches(n.Out(n.Server), "leave #\\d+ room room" + room + " ").Count == 2) });
         n.Play(steps.ToArray());
-        Assert.Equal(seen[0], seen[1]);
     }
 
     [Fact]

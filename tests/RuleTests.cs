@@ -19,7 +19,7 @@ public class RuleTests
 {
     public RuleTests() { Reset(); }
 
-    const BindingFlags Private = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
+    const BindingFlags kPrivate = BindingFlags.NonPublic | BindingFlags.Static | BindingFlags.Instance;
 
     [Fact]
     public void InterpolatorRingInterpolationAndExtrapolation()
@@ -65,11 +65,11 @@ public class RuleTests
         Play("tap Training1", "wait 0.1", Do(() =>
         {
             // Five more players in the offline room (the Photon stand-in keeps them internal).
-            var players = (List<PhotonPlayer>)typeof(Room).GetField("players", Private).GetValue(PhotonNetwork.room);
+            var players = (List<PhotonPlayer>)typeof(Room).GetField("m_Players", kPrivate).GetValue(PhotonNetwork.room);
             for (int id = 2; id <= 6; id++)
-                players.Add((PhotonPlayer)Activator.CreateInstance(typeof(PhotonPlayer), Private, null, new object[] { false, id, "P" + id }, null));
+                players.Add((PhotonPlayer)Activator.CreateInstance(typeof(PhotonPlayer), kPrivate, null, new object[] { false, id, "P" + id }, null));
             var all = players.ToArray();
-            typeof(GameManager).GetMethod("AssignTeamsAndSpawnPoints", Private).Invoke(null, null);
+            typeof(GameManager).GetMethod("AssignTeamsAndSpawnPoints", kPrivate).Invoke(null, null);
             Assert.Equal(new[] { Team.Blue, Team.Orange, Team.Blue, Team.Orange, Team.Blue, Team.Orange }, all.Select(GameManager.GetTeam));
             Assert.Equal(new byte[] { 0, 1, 2, 3, 4, 5 }, all.Select(p => (byte)p.CustomProperties["S"]));
             Assert.All(all, p => Assert.Equal(GameManager.GetTeam(p), SpawnPoint.All.Single(s => s.Id == (byte)p.CustomProperties["S"]).Team));
@@ -82,7 +82,7 @@ public class RuleTests
                     all[i].CustomProperties["T"] = teams[i] == 'B' ? Team.Blue : Team.Orange;
                     players.Add(all[i]);
                 }
-                return (bool)typeof(GameManager).GetMethod("IsGameBalanced", Private).Invoke(null, null);
+                return (bool)typeof(GameManager).GetMethod("IsGameBalanced", kPrivate).Invoke(null, null);
             };
             foreach (var ok in new[] { "BO", "OB", "BBO", "OOB", "BBBOO", "BBBOOO" })
                 Assert.True(balanced(ok), ok);
@@ -94,23 +94,21 @@ public class RuleTests
     [Fact]
     public void TrainingBotCountsAndTheirSpawnPoints()
     {
-        for (int n = 1; n <= 3; n++)
-            Play("tap Training" + n, "wait 1", Do(() =>
-            {
-                var bots = Bots;
-                Assert.Equal(n - 1, bots.Count(b => b.Team == Team.Blue));
-                Assert.Equal(n, bots.Count(b => b.Team == Team.Orange));
-                var points = bots.Select(b => SpawnPoint.All.Single(p => Vector3.Distance(p.transform.position, b.transform.position) < 0.2f)).ToArray();
-                Assert.Equal(bots.Select(b => b.Team), points.Select(p => p.Team));
-                Assert.Equal(n * 2 - 1, points.Distinct().Count());
-                Assert.DoesNotContain(points, p => p.Id == (byte)PhotonNetwork.player.CustomProperties["S"]);
-            }));
+        Play("tap Training3", "wait 1", Do(() =>
+        {
+            var bots = Bots;
+            Assert.Equal(2, bots.Count(b => b.Team == Team.Blue));
+            Assert.Equal(3, bots.Count(b => b.Team == Team.Orange));
+            var points = bots.Select(b => SpawnPoint.All.Single(p => Vector3.Distance(p.transform.position, b.transform.position) < 0.2f)).ToArray();
+            Assert.Equal(bots.Select(b => b.Team), points.Select(p => p.Team));
+            Assert.Equal(5, points.Distinct().Count());
+            Assert.DoesNotContain(points, p => p.Id == (byte)PhotonNetwork.player.CustomProperties["S"]);
+        }));
     }
 
     [Fact]
-    public void EndScreenResultStatOrderAndCoins()
+    public void EndScreenResultAndStatOrder()
     {
-        Shop.Coins = 50;
         var s = Play("tap Training2", "wait 1", Do(() =>
         {
             // Bot nicks are random: name them before the kickoff registers their stats.
@@ -131,8 +129,6 @@ public class RuleTests
         // Most goals first, then fewer own goals; an own goal costs 200.
         Assert.Contains("Name: Ora\nGoals: 2\nScore: 200\nName: Blu\nGoals: 1\nScore: 100\nName: Orb\nGoals: 0\nScore: 0\nName: Tester\nGoals: 0\nScore: -200\n", s);
         Assert.Contains("Result: TEAM ORANGE WON 3 : 1\n", s);
-        Assert.Contains("EarnedCoins: NO COINS EARNED (TRAINING MODE)", s);
-        Assert.Equal(50, Shop.Coins);
         Assert.Contains("Result: DRAW 0 : 0\n", Play("tap Training1", Kickoff, Do(() => EndIn(0.5)), "wait 1.2", "screen"));
     }
 

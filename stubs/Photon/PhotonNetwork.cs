@@ -31,14 +31,14 @@ public static class PhotonNetwork
 
         void Update()
         {
-            var c = conn;
+            var c = s_Connection;
             byte[] body;
-            while (c != null && c == conn && c.Queue.TryDequeue(out body))
+            while (c != null && c == s_Connection && c.Queue.TryDequeue(out body))
                 Receive(body);
-            if (room == null || conn == null || Time.realtimeSinceStartup - m_LastSend < 1f / sendRateOnSerialize)
+            if (room == null || s_Connection == null || Time.realtimeSinceStartup - m_LastSend < 1f / sendRateOnSerialize)
                 return;
             m_LastSend = Time.realtimeSinceStartup;
-            foreach (var v in PhotonView.views.Values.ToArray())
+            foreach (var v in PhotonView.s_Views.Values.ToArray())
             {
                 if (v == null || !v.isMine || v.ObservedComponents.Count == 0)
                     continue;
@@ -47,7 +47,7 @@ public static class PhotonNetwork
                 {
                     var s = new PhotonStream(true, new List<object>());
                     PhotonNetwork.Invoke(o, "OnPhotonSerializeView", false, s, info);
-                    return (object)s.data.ToArray();
+                    return (object)s.m_Data.ToArray();
                 }).ToArray();
                 if (data.Any(d => ((object[])d).Length > 0))
                     Send(Wire.Ser, v.viewID, info.timestamp, data);
@@ -55,12 +55,12 @@ public static class PhotonNetwork
         }
     }
 
-    static readonly Stopwatch clock = Stopwatch.StartNew();
-    static readonly Dictionary<(Type, string), MethodInfo> methods = new Dictionary<(Type, string), MethodInfo>();
-    static Conn conn;
-    static Handler handler;
-    static bool offline;
-    static int lastViewNumber;
+    static readonly Stopwatch s_Clock = Stopwatch.StartNew();
+    static readonly Dictionary<(Type, string), MethodInfo> s_Methods = new Dictionary<(Type, string), MethodInfo>();
+    static Conn s_Connection;
+    static Handler s_Handler;
+    static bool s_Offline;
+    static int s_LastViewNumber;
 
     public static int sendRate = 20, sendRateOnSerialize = 10;
     public static PhotonPlayer player { get; } = new PhotonPlayer(true, -1, "");
@@ -68,45 +68,53 @@ public static class PhotonNetwork
 
     public static bool offlineMode
     {
-        get { return offline; }
+        get { return s_Offline; }
         set
         {
-            if (value == offline)
+            if (value == s_Offline)
                 return;
-            offline = value;
+            s_Offline = value;
             Drop();
         }
     }
 
-    public static bool connected { get { return offline || conn != null && conn.Up; } }
-    public static bool insideLobby { get { return !offline && connected && room == null; } }
+    public static bool connected { get { return s_Offline || s_Connection != null && s_Connection.Up; } }
+    public static bool insideLobby { get { return !s_Offline && connected && room == null; } }
     public static bool inRoom { get { return room != null; } }
-    public static PhotonPlayer[] playerList { get { return room == null ? new PhotonPlayer[0] : room.players.ToArray(); } }
-    public static bool isMasterClient { get { return offline || room != null && room.players[0] == player; } }
+    public static PhotonPlayer[] playerList { get { return room == null ? new PhotonPlayer[0] : room.m_Players.ToArray(); } }
+    public static bool isMasterClient { get { return s_Offline || room != null && room.m_Players[0] == player; } }
 
     public static double time
     {
-        get { return offline ? Time.time : clock.Elapsed.TotalSeconds + (conn == null ? 0 : conn.Offset); }
+        get { return s_Offline ? Time.time : s_Clock.Elapsed.TotalSeconds + (s_Connection == null ? 0 : s_Connection.Offset); }
     }
 
     public static void ConnectUsingSettings(string gameVersion)
     {
-        if (offline || conn != null)
+        if (s_Offline || s_Connection != null)
             return;
-        if (!handler)
+        if (!s_Handler)
         {
             var go = new GameObject("PhotonMono");
             Object.DontDestroyOnLoad(go);
-            handler = go.AddComponent<Handler>();
+            s_Handler = go.AddComponent<Handler>();
         }
         var settings = JsonDocument.Parse(File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "PhotonServerSettings.json"))).RootElement;
         string address = settings.GetProperty("address").GetString();
         int port = settings.GetProperty("port").GetInt32();
-        var c = conn = new Conn();
+        var c = s_Connection = new Conn();
         new Thread(() =>
         {
-            try { c.Tcp.Connect(address, port); c.Tcp.NoDelay = true; }
-            catch (Exception) { c.Queue.Enqueue(null); return; }
+            try
+            {
+                c.Tcp.Connect(address, port);
+                c.Tcp.NoDelay = true;
+            }
+            catch (Exception)
+            {
+                c.Queue.Enqueue(null);
+                return;
+            }
             try
             {
                 var r = new BinaryReader(c.Tcp.GetStream());
@@ -114,7 +122,7 @@ public static class PhotonNetwork
                 {
                     var body = r.ReadBytes(r.ReadInt32());
                     if (body[1] == Wire.Welcome)
-                        c.Offset = (double)Wire.Read(Wire.Reader(body, 2)) - clock.Elapsed.TotalSeconds;
+                        c.Offset = (double)Wire.Read(Wire.Reader(body, 2)) - s_Clock.Elapsed.TotalSeconds;
                     c.Queue.Enqueue(body);
                 }
             }
@@ -124,7 +132,7 @@ public static class PhotonNetwork
 
     public static void Disconnect()
     {
-        if (offline)
+        if (s_Offline)
         {
             offlineMode = false;
             return;
@@ -137,8 +145,8 @@ public static class PhotonNetwork
 
     static void Drop()
     {
-        conn?.Tcp.Close();
-        conn = null;
+        s_Connection?.Tcp.Close();
+        s_Connection = null;
         room = null;
         player.ID = -1;
     }
@@ -155,11 +163,11 @@ public static class PhotonNetwork
 
     static bool Join(byte op, byte maxPlayers)
     {
-        if (offline)
+        if (s_Offline)
         {
             player.ID = 1;
             room = new Room("offline room", maxPlayers);
-            room.players.Add(player);
+            room.m_Players.Add(player);
             return true;
         }
         Send(op, maxPlayers, player.NickName, player.CustomProperties);
@@ -181,8 +189,8 @@ public static class PhotonNetwork
         int id;
         do
         {
-            lastViewNumber = lastViewNumber % 999 + 1;
-            id = owner * 1000 + lastViewNumber;
+            s_LastViewNumber = s_LastViewNumber % 999 + 1;
+            id = owner * 1000 + s_LastViewNumber;
         } while (PhotonView.Find(id) != null);
         return id;
     }
@@ -206,16 +214,16 @@ public static class PhotonNetwork
 
     internal static void Send(params object[] values)
     {
-        if (conn == null || !conn.Up)
+        if (s_Connection == null || !s_Connection.Up)
             return;
-        try { conn.Tcp.GetStream().Write(Wire.Frame(values)); } catch (Exception) { }
+        try { s_Connection.Tcp.GetStream().Write(Wire.Frame(values)); } catch (Exception) { }
     }
 
     static void Receive(byte[] body)
     {
         if (body == null)
         {
-            bool wasUp = conn.Up;
+            bool wasUp = s_Connection.Up;
             Drop();
             if (wasUp)
             {
@@ -229,7 +237,7 @@ public static class PhotonNetwork
         var r = Wire.Reader(body);
         byte op = (byte)Wire.Read(r);
         if (op == Wire.Welcome)
-            conn.Up = true;
+            s_Connection.Up = true;
         else if (op == Wire.Full)
         {
             Drop();
@@ -244,24 +252,24 @@ public static class PhotonNetwork
             var joined = new Room((string)Wire.Read(r), (int)Wire.Read(r));
             player.ID = (int)Wire.Read(r);
             Merge(joined.CustomProperties, (Hashtable)Wire.Read(r));
-            joined.players.Add(player);
+            joined.m_Players.Add(player);
             for (int n = (int)Wire.Read(r); n > 0; n--)
-                joined.players.Add(ReadPlayer(r));
-            joined.players.Sort((a, b) => a.ID - b.ID);
+                joined.m_Players.Add(ReadPlayer(r));
+            joined.m_Players.Sort((a, b) => a.ID - b.ID);
             room = joined;
         }
         else if (op == Wire.PlayerJoined)
         {
             var p = ReadPlayer(r);
-            room.players.Add(p);
-            room.players.Sort((a, b) => a.ID - b.ID);
+            room.m_Players.Add(p);
+            room.m_Players.Sort((a, b) => a.ID - b.ID);
             Call("OnPhotonPlayerConnected", p);
         }
         else if (op == Wire.PlayerLeft)
         {
             var p = PhotonPlayer.Find((int)Wire.Read(r));
-            room.players.Remove(p);
-            foreach (var v in PhotonView.views.Values.ToArray())
+            room.m_Players.Remove(p);
+            foreach (var v in PhotonView.s_Views.Values.ToArray())
                 if (v != null && v.viewID / 1000 == p.ID)
                     Object.Destroy(v.gameObject);
             Call("OnPhotonPlayerDisconnected", p);
@@ -334,8 +342,8 @@ public static class PhotonNetwork
     {
         var key = (target.GetType(), name);
         MethodInfo m;
-        if (!methods.TryGetValue(key, out m))
-            methods[key] = m = target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
+        if (!s_Methods.TryGetValue(key, out m))
+            s_Methods[key] = m = target.GetType().GetMethod(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
         if (m == null || rpc && !m.IsDefined(typeof(PunRPC), true))
             return;
         try { m.Invoke(target, m.GetParameters().Length == 0 ? null : args); }

@@ -26,7 +26,7 @@ public class PhotonPlayer
 
     public static PhotonPlayer Find(int ID)
     {
-        return PhotonNetwork.room == null ? null : PhotonNetwork.room.players.Find(p => p.ID == ID);
+        return PhotonNetwork.room == null ? null : PhotonNetwork.room.m_Players.Find(p => p.ID == ID);
     }
 
     public override string ToString()
@@ -37,7 +37,7 @@ public class PhotonPlayer
 
 public class Room
 {
-    internal readonly List<PhotonPlayer> players = new List<PhotonPlayer>();
+    internal readonly List<PhotonPlayer> m_Players = new List<PhotonPlayer>();
 
     public string Name { get; }
     public int MaxPlayers { get; }
@@ -77,13 +77,13 @@ public class TypedLobby
 
 public class PhotonStream
 {
-    internal readonly List<object> data;
+    internal readonly List<object> m_Data;
     int m_Read;
 
     internal PhotonStream(bool write, List<object> values)
     {
         isWriting = write;
-        data = values;
+        m_Data = values;
     }
 
     public bool isWriting { get; }
@@ -91,12 +91,12 @@ public class PhotonStream
 
     public void SendNext(object obj)
     {
-        data.Add(obj);
+        m_Data.Add(obj);
     }
 
     public object ReceiveNext()
     {
-        return data[m_Read++];
+        return m_Data[m_Read++];
     }
 }
 

@@ -4,7 +4,7 @@ using UnityEngine;
 
 public class PhotonView : Photon.MonoBehaviour
 {
-    internal static readonly Dictionary<int, PhotonView> views = new Dictionary<int, PhotonView>();
+    internal static readonly Dictionary<int, PhotonView> s_Views = new Dictionary<int, PhotonView>();
 
     int m_ViewId;
     public int ownerId;
@@ -14,7 +14,11 @@ public class PhotonView : Photon.MonoBehaviour
     public int viewID
     {
         get { return m_ViewId; }
-        set { m_ViewId = value; views[value] = this; }
+        set
+        {
+            m_ViewId = value;
+            s_Views[value] = this;
+        }
     }
 
     public PhotonPlayer owner { get { return PhotonPlayer.Find(ownerId); } }
@@ -33,7 +37,7 @@ public class PhotonView : Photon.MonoBehaviour
     public static PhotonView Find(int viewID)
     {
         PhotonView view;
-        views.TryGetValue(viewID, out view);
+        s_Views.TryGetValue(viewID, out view);
         return view;
     }
 
@@ -62,7 +66,7 @@ public class PhotonView : Photon.MonoBehaviour
     void OnDestroy()
     {
         PhotonView view;
-        if (views.TryGetValue(m_ViewId, out view) && ReferenceEquals(view, this))
-            views.Remove(m_ViewId);
+        if (s_Views.TryGetValue(m_ViewId, out view) && ReferenceEquals(view, this))
+            s_Views.Remove(m_ViewId);
     }
 }

@@ -10,7 +10,12 @@ namespace ExitGames.Client.Photon
     {
         public new object this[object key]
         {
-            get { object v; TryGetValue(key, out v); return v; }
+            get
+            {
+                object value;
+                TryGetValue(key, out value);
+                return value;
+            }
             set { base[key] = value; }
         }
     }
@@ -32,20 +37,42 @@ static partial class Wire
         if (o is Enum) o = Convert.ChangeType(o, Enum.GetUnderlyingType(o.GetType()));
         switch (o)
         {
-            case null: w.Write((byte)0); break;
-            case bool b: w.Write((byte)1); w.Write(b); break;
-            case byte b: w.Write((byte)2); w.Write(b); break;
-            case int i: w.Write((byte)3); w.Write(i); break;
-            case float f: w.Write((byte)4); w.Write(f); break;
-            case double d: w.Write((byte)5); w.Write(d); break;
-            case string s: w.Write((byte)6); w.Write(s); break;
+            case null:
+                w.Write((byte)0);
+                break;
+            case bool b:
+                w.Write((byte)1);
+                w.Write(b);
+                break;
+            case byte b:
+                w.Write((byte)2);
+                w.Write(b);
+                break;
+            case int i:
+                w.Write((byte)3);
+                w.Write(i);
+                break;
+            case double d:
+                w.Write((byte)5);
+                w.Write(d);
+                break;
+            case string s:
+                w.Write((byte)6);
+                w.Write(s);
+                break;
             case object[] a:
-                w.Write((byte)9); w.Write(a.Length);
+                w.Write((byte)9);
+                w.Write(a.Length);
                 foreach (var x in a) Write(w, x);
                 break;
             case Hashtable h:
-                w.Write((byte)10); w.Write(h.Count);
-                foreach (var e in h) { Write(w, e.Key); Write(w, e.Value); }
+                w.Write((byte)10);
+                w.Write(h.Count);
+                foreach (var e in h)
+                {
+                    Write(w, e.Key);
+                    Write(w, e.Value);
+                }
                 break;
             default:
                 float[] v = null;
@@ -65,7 +92,6 @@ static partial class Wire
             case 1: return r.ReadBoolean();
             case 2: return r.ReadByte();
             case 3: return r.ReadInt32();
-            case 4: return r.ReadSingle();
             case 5: return r.ReadDouble();
             case 6: return r.ReadString();
             case 9:
@@ -91,7 +117,12 @@ static partial class Wire
         var w = new BinaryWriter(m);
         w.Write(0);
         foreach (var x in values)
-            if (x is byte[] b) w.Write(b); else Write(w, x);
+        {
+            if (x is byte[] b)
+                w.Write(b);
+            else
+                Write(w, x);
+        }
         w.Seek(0, SeekOrigin.Begin);
         w.Write((int)m.Length - 4);
         return m.ToArray();

@@ -29,10 +29,10 @@ class Room
 
 static class Program
 {
-    static readonly object L = new object();
-    static readonly List<Room> rooms = new List<Room>();
-    static readonly Stopwatch clock = Stopwatch.StartNew();
-    static int count, ids, roomNo, maxClients = int.MaxValue;
+    static readonly object s_Lock = new object();
+    static readonly List<Room> s_Rooms = new List<Room>();
+    static readonly Stopwatch s_Clock = Stopwatch.StartNew();
+    static int s_Count, s_Ids, s_RoomNumber, s_MaxClients = int.MaxValue;
 
     static void Main(string[] args)
     {
@@ -40,7 +40,7 @@ static class Program
         for (int i = 0; i + 1 < args.Length; i++)
         {
             if (args[i] == "--port") port = int.Parse(args[i + 1]);
-            if (args[i] == "--max-clients") maxClients = int.Parse(args[i + 1]);
+            if (args[i] == "--max-clients") s_MaxClients = int.Parse(args[i + 1]);
         }
         var listener = new TcpListener(IPAddress.Loopback, port);
         listener.Start();
@@ -57,28 +57,32 @@ static class Program
         t.NoDelay = true;
         var c = new Client { S = t.GetStream() };
         bool full;
-        lock (L)
+        lock (s_Lock)
         {
-            c.Id = ++ids;
-            full = count >= maxClients;
-            if (!full) count++;
+            c.Id = ++s_Ids;
+            full = s_Count >= s_MaxClients;
+            if (!full) s_Count++;
             Console.WriteLine($"connection #{c.Id} {(full ? "refused: max clients reached" : "accepted")}");
         }
-        Send(c, Wire.Frame(full ? Wire.Full : Wire.Welcome, clock.Elapsed.TotalSeconds));
-        if (full) { t.Close(); return; }
+        Send(c, Wire.Frame(full ? Wire.Full : Wire.Welcome, s_Clock.Elapsed.TotalSeconds));
+        if (full)
+        {
+            t.Close();
+            return;
+        }
         try
         {
             var r = new BinaryReader(c.S);
             while (true)
             {
                 var body = r.ReadBytes(r.ReadInt32());
-                lock (L) Handle(c, body);
+                lock (s_Lock) Handle(c, body);
             }
         }
         catch (Exception e) { if (!(e is IOException)) Console.Error.WriteLine(e); }
-        lock (L)
+        lock (s_Lock)
         {
-            count--;
+            s_Count--;
             var room = c.Room;
             Console.WriteLine(room == null ? $"leave #{c.Id}" : $"leave #{c.Id} room {room.Name} actor {c.Actor}");
             if (room != null)
@@ -86,7 +90,7 @@ static class Program
                 room.Players.Remove(c);
                 room.Cache.RemoveAll(e => e.view / 1000 == c.Actor);
                 foreach (var p in room.Players) Send(p, Wire.Frame(Wire.PlayerLeft, c.Actor));
-                if (room.Players.Count == 0) rooms.Remove(room);
+                if (room.Players.Count == 0) s_Rooms.Remove(room);
             }
         }
         t.Close();
@@ -106,8 +110,8 @@ static class Program
         {
             int max = (byte)Wire.Read(r);
             if (room == null)
-                room = op == Wire.Create ? new Room { Name = "room" + ++roomNo, Max = max }
-                    : rooms.FirstOrDefault(x => x.Open && x.Max == max && x.Players.Count < max);
+                room = op == Wire.Create ? new Room { Name = "room" + ++s_RoomNumber, Max = max }
+                    : s_Rooms.FirstOrDefault(x => x.Open && x.Max == max && x.Players.Count < max);
             else
                 room = null;
             if (room == null)
@@ -115,7 +119,7 @@ static class Program
                 Send(c, Wire.Frame(op == Wire.Create ? Wire.CreateFailed : Wire.RandomFailed));
                 return;
             }
-            if (op == Wire.Create) rooms.Add(room);
+            if (op == Wire.Create) s_Rooms.Add(room);
             c.Nick = (string)Wire.Read(r);
             c.Props = Table(r, body);
             c.Room = room;
@@ -187,7 +191,11 @@ static class Program
         var w = new BinaryWriter(m);
         w.Write((byte)10);
         w.Write(d.Count);
-        foreach (var e in d) { Wire.Write(w, e.Key); w.Write(e.Value); }
+        foreach (var e in d)
+        {
+            Wire.Write(w, e.Key);
+            w.Write(e.Value);
+        }
         return m.ToArray();
     }
 }

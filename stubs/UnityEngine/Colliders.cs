@@ -6,9 +6,9 @@ namespace UnityEngine
     public class Collider : Component
     {
         public bool enabled = true, isTrigger;
-        // World shape of the last update: a box of half extents m_E around m_C, rounded by m_R.
-        internal Vector3 m_C, m_E;
-        internal float m_R;
+        // World shape of the last update: a box of half extents m_Extents around m_Center, rounded by m_Radius.
+        internal Vector3 m_Center, m_Extents;
+        internal float m_Radius;
         internal bool m_Box;
         internal Rigidbody m_Body;
 
@@ -18,20 +18,19 @@ namespace UnityEngine
 
         protected void Sphere(Vector3 center, float radius)
         {
-            var s = transform.lossyScale;
-            m_C = transform.TransformPoint(center);
-            m_E = Vector3.zero;
-            m_R = radius * MathF.Max(MathF.Abs(s.x), MathF.Max(MathF.Abs(s.y), MathF.Abs(s.z)));
+            var scale = transform.lossyScale;
+            m_Center = transform.TransformPoint(center);
+            m_Extents = Vector3.zero;
+            m_Radius = radius * MathF.Max(MathF.Abs(scale.x), MathF.Max(MathF.Abs(scale.y), MathF.Abs(scale.z)));
             m_Box = false;
         }
 
-        public Vector3 ClosestPoint(Vector3 position) { Shape(); return Closest(position); }
-
-        internal Vector3 Closest(Vector3 p)
+        public Vector3 ClosestPoint(Vector3 position)
         {
-            var q = Physics.Clamp(p, m_C, m_E);
-            var d = p - q;
-            return d.magnitude > m_R ? q + d.normalized * m_R : p;
+            Shape();
+            var inBox = Physics.Clamp(position, m_Center, m_Extents);
+            var offset = position - inBox;
+            return offset.magnitude > m_Radius ? inBox + offset.normalized * m_Radius : position;
         }
     }
 
@@ -60,14 +59,14 @@ namespace UnityEngine
             get
             {
                 Shape();
-                float bottom = m_C.y - m_R;
+                float bottom = m_Center.y - m_Radius;
                 if (transform.up.y < 0.5f) return false;
                 if (bottom <= 0.1f) return true;
                 foreach (var c in Physics.s_Colliders)
                 {
                     if (!c.m_Box || c.isTrigger || c.m_Body != null || !c.enabled) continue;
-                    float top = c.m_C.y + c.m_E.y;
-                    if (MathF.Abs(m_C.x - c.m_C.x) <= c.m_E.x && MathF.Abs(m_C.z - c.m_C.z) <= c.m_E.z && bottom - top <= 0.1f && bottom - top >= -m_R) return true;
+                    float top = c.m_Center.y + c.m_Extents.y;
+                    if (MathF.Abs(m_Center.x - c.m_Center.x) <= c.m_Extents.x && MathF.Abs(m_Center.z - c.m_Center.z) <= c.m_Extents.z && bottom - top <= 0.1f && bottom - top >= -m_Radius) return true;
                 }
                 return false;
             }
@@ -81,11 +80,11 @@ namespace UnityEngine
 
         internal override void Shape()
         {
-            var s = transform.lossyScale;
-            var r = transform.rotation;
-            m_C = transform.TransformPoint(center);
-            m_E = Physics.Abs(r * new Vector3(size.x * s.x * 0.5f, 0f, 0f)) + Physics.Abs(r * new Vector3(0f, size.y * s.y * 0.5f, 0f)) + Physics.Abs(r * new Vector3(0f, 0f, size.z * s.z * 0.5f));
-            m_R = 0f;
+            var scale = transform.lossyScale;
+            var rotation = transform.rotation;
+            m_Center = transform.TransformPoint(center);
+            m_Extents = Physics.Abs(rotation * new Vector3(size.x * scale.x * 0.5f, 0f, 0f)) + Physics.Abs(rotation * new Vector3(0f, size.y * scale.y * 0.5f, 0f)) + Physics.Abs(rotation * new Vector3(0f, 0f, size.z * scale.z * 0.5f));
+            m_Radius = 0f;
             m_Box = true;
         }
     }

@@ -94,7 +94,11 @@ namespace UnityEngine
             var m = Method(target.GetType(), name);
             if (m == null) return null;
             try { return m.Invoke(target, m.GetParameters().Length == 0 ? null : new[] { value }); }
-            catch (Exception e) { Log(e); return null; }
+            catch (Exception e)
+            {
+                Log(e);
+                return null;
+            }
         }
 
         internal static List<Behaviour> Behaviours()
@@ -115,8 +119,24 @@ namespace UnityEngine
         internal static void Wake(Behaviour b)
         {
             if (!b.m_GameObject.m_Active || b.m_Destroyed) return;
-            if (!b.m_Awake) { b.m_Awake = true; Send(b, "Awake"); }
-            if (b.m_Enabled && !b.m_OnEnabled && b.m_GameObject.m_Active) { b.m_OnEnabled = true; Send(b, "OnEnable"); }
+            if (!b.m_Awake)
+            {
+                b.m_Awake = true;
+                Send(b, "Awake");
+            }
+            if (b.m_Enabled && !b.m_OnEnabled && b.m_GameObject.m_Active)
+            {
+                b.m_OnEnabled = true;
+                Send(b, "OnEnable");
+            }
+        }
+
+        // OnDisable, for a behaviour that had been enabled.
+        internal static void Disable(Behaviour b)
+        {
+            if (!b.m_OnEnabled) return;
+            b.m_OnEnabled = false;
+            Send(b, "OnDisable");
         }
 
         // Brings the lifecycle of g and its children up to date with activeInHierarchy.
@@ -131,7 +151,7 @@ namespace UnityEngine
                 {
                     if (!(c is Behaviour b)) continue;
                     if (active) Wake(b);
-                    else if (b.m_OnEnabled) { b.m_OnEnabled = false; Send(b, "OnDisable"); }
+                    else Disable(b);
                 }
                 if (!active) foreach (var co in s_Coroutines) if (co.m_Owner.m_GameObject == (object)g) co.m_Done = true;
             }
@@ -163,11 +183,15 @@ namespace UnityEngine
                     }
                     else if (!(o is Transform)) comps.Add((Component)o);
                     foreach (var c in comps)
-                        if (c is Behaviour b && b.m_OnEnabled && !c.m_Destroyed) { b.m_OnEnabled = false; Send(b, "OnDisable"); }
+                        if (c is Behaviour b && !c.m_Destroyed) Disable(b);
                     foreach (var c in comps)
                         if (c is Behaviour b && b.m_Awake && !c.m_Destroyed) Send(b, "OnDestroy");
                     foreach (var c in comps) c.m_Destroyed = true;
-                    foreach (var x in objects) { x.m_Destroyed = true; x.m_Active = false; }
+                    foreach (var x in objects)
+                    {
+                        x.m_Destroyed = true;
+                        x.m_Active = false;
+                    }
                     if (o is GameObject root) root.transform.m_Parent?.m_Children.Remove(root.transform);
                     else if (o is Component oc) oc.m_GameObject.m_Components.Remove(oc);
                 }
@@ -181,7 +205,11 @@ namespace UnityEngine
             string name = s_PendingScene;
             s_PendingScene = null;
             int index = Host.s_Scenes.FindIndex(s => s.name == name);
-            if (index < 0) { Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings"); return; }
+            if (index < 0)
+            {
+                Debug.LogError("Scene '" + name + "' couldn't be loaded because it has not been added to the build settings");
+                return;
+            }
             foreach (var g in s_Objects.ToArray())
                 if (g.transform.m_Parent == null && !g.m_Keep) s_Destroy.Add(g);
             Flush();

@@ -99,11 +99,32 @@ namespace UnityEngine
         public static int GetInt(string key, int defaultValue = 0) { return Prefs.Ints.TryGetValue(key, out var v) ? v : defaultValue; }
         public static float GetFloat(string key, float defaultValue = 0f) { return Prefs.Floats.TryGetValue(key, out var v) ? v : defaultValue; }
         public static string GetString(string key, string defaultValue = "") { return Prefs.Strings.TryGetValue(key, out var v) ? v : defaultValue; }
-        public static void SetInt(string key, int value) { Forget(key); Prefs.Ints[key] = value; }
-        public static void SetFloat(string key, float value) { Forget(key); Prefs.Floats[key] = value; }
-        public static void SetString(string key, string value) { Forget(key); Prefs.Strings[key] = value; }
 
-        static void Forget(string key) { Prefs.Ints.Remove(key); Prefs.Floats.Remove(key); Prefs.Strings.Remove(key); }
+        public static void SetInt(string key, int value)
+        {
+            Forget(key);
+            Prefs.Ints[key] = value;
+        }
+
+        public static void SetFloat(string key, float value)
+        {
+            Forget(key);
+            Prefs.Floats[key] = value;
+        }
+
+        public static void SetString(string key, string value)
+        {
+            Forget(key);
+            Prefs.Strings[key] = value;
+        }
+
+        // A key holds one type: setting it drops a value of another type.
+        static void Forget(string key)
+        {
+            Prefs.Ints.Remove(key);
+            Prefs.Floats.Remove(key);
+            Prefs.Strings.Remove(key);
+        }
 
         public static void Save()
         {

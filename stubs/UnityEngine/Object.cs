@@ -200,7 +200,7 @@ namespace UnityEngine
                 m_Enabled = value;
                 if (!m_GameObject.m_Active) return;
                 if (value) Engine.Wake(this);
-                else if (m_OnEnabled) { m_OnEnabled = false; Engine.Send(this, "OnDisable"); }
+                else Engine.Disable(this);
             }
         }
     }
@@ -243,11 +243,19 @@ namespace UnityEngine
         {
             try
             {
-                if (!m_Routine.MoveNext()) { m_Done = true; return; }
+                if (!m_Routine.MoveNext())
+                {
+                    m_Done = true;
+                    return;
+                }
                 m_Until = m_Routine.Current is WaitForSeconds w ? Time.s_Time + w.m_Seconds : 0;
                 m_Frame = Engine.s_Frame;
             }
-            catch (Exception e) { m_Done = true; Engine.Log(e); }
+            catch (Exception e)
+            {
+                m_Done = true;
+                Engine.Log(e);
+            }
         }
     }
 

@@ -12,42 +12,46 @@ namespace UnityEngine
         static HashSet<(Collider, Collider)> s_Triggers = new HashSet<(Collider, Collider)>(), s_Touches = new HashSet<(Collider, Collider)>();
         static List<(GameObject, string, object)> s_Messages = new List<(GameObject, string, object)>();
 
-        internal static Vector3 Abs(Vector3 v) { return new Vector3(MathF.Abs(v.x), MathF.Abs(v.y), MathF.Abs(v.z)); }
+        internal static Vector3 Abs(Vector3 vector) { return new Vector3(MathF.Abs(vector.x), MathF.Abs(vector.y), MathF.Abs(vector.z)); }
 
-        internal static Vector3 Clamp(Vector3 p, Vector3 c, Vector3 e)
+        internal static Vector3 Clamp(Vector3 point, Vector3 center, Vector3 extents)
         {
-            return new Vector3(Math.Clamp(p.x, c.x - e.x, c.x + e.x), Math.Clamp(p.y, c.y - e.y, c.y + e.y), Math.Clamp(p.z, c.z - e.z, c.z + e.z));
+            return new Vector3(Math.Clamp(point.x, center.x - extents.x, center.x + extents.x), Math.Clamp(point.y, center.y - extents.y, center.y + extents.y), Math.Clamp(point.z, center.z - extents.z, center.z + extents.z));
         }
 
-        static float Get(Vector3 v, int k) { return k == 0 ? v.x : k == 1 ? v.y : v.z; }
-        static Vector3 Axis(int k, float s) { return k == 0 ? new Vector3(s, 0f, 0f) : k == 1 ? new Vector3(0f, s, 0f) : new Vector3(0f, 0f, s); }
-        static Vector3 Velocity(Collider c) { return c.m_Body != null ? c.m_Body.velocity : Vector3.zero; }
+        static float Get(Vector3 vector, int axis) { return axis == 0 ? vector.x : axis == 1 ? vector.y : vector.z; }
+        static Vector3 Axis(int axis, float sign) { return axis == 0 ? new Vector3(sign, 0f, 0f) : axis == 1 ? new Vector3(0f, sign, 0f) : new Vector3(0f, 0f, sign); }
+        static Vector3 Velocity(Collider collider) { return collider.m_Body != null ? collider.m_Body.velocity : Vector3.zero; }
 
-        static void Move(Rigidbody b, Vector3 delta)
+        static void Move(Rigidbody body, Vector3 delta)
         {
-            b.transform.position += delta;
-            foreach (var c in s_Colliders) if ((object)c.m_Body == b) c.m_C += delta;
+            body.transform.position += delta;
+            foreach (var c in s_Colliders) if ((object)c.m_Body == body) c.m_Center += delta;
         }
 
-        // Overlap of two shapes: normal n from b towards a, depth > 0 when they intersect.
-        static float Depth(Collider a, Collider b, out Vector3 n)
+        // Overlap of two shapes: normal from b towards a, depth > 0 when they intersect.
+        static float Depth(Collider a, Collider b, out Vector3 normal)
         {
-            var e = a.m_E + b.m_E;
-            float r = a.m_R + b.m_R;
-            var d = a.m_C - Clamp(a.m_C, b.m_C, e);
-            float m = d.magnitude;
-            if (m > 0f) { n = d / m; return r - m; }
-            var o = a.m_C - b.m_C;
-            var p = e - Abs(o);
-            int k = p.x <= p.y && p.x <= p.z ? 0 : p.y <= p.z ? 1 : 2;
-            n = Axis(k, Get(o, k) >= 0f ? 1f : -1f);
-            return Get(p, k) + r;
+            var extents = a.m_Extents + b.m_Extents;
+            float radius = a.m_Radius + b.m_Radius;
+            var outside = a.m_Center - Clamp(a.m_Center, b.m_Center, extents);
+            float distance = outside.magnitude;
+            if (distance > 0f)
+            {
+                normal = outside / distance;
+                return radius - distance;
+            }
+            var offset = a.m_Center - b.m_Center;
+            var inside = extents - Abs(offset);
+            int axis = inside.x <= inside.y && inside.x <= inside.z ? 0 : inside.y <= inside.z ? 1 : 2;
+            normal = Axis(axis, Get(offset, axis) >= 0f ? 1f : -1f);
+            return Get(inside, axis) + radius;
         }
 
-        static void Send(Collider c, string message, object value)
+        static void Send(Collider collider, string message, object value)
         {
-            s_Messages.Add((c.gameObject, message, value));
-            if (c.m_Body != null && c.m_Body.gameObject != c.gameObject) s_Messages.Add((c.m_Body.gameObject, message, value));
+            s_Messages.Add((collider.gameObject, message, value));
+            if (collider.m_Body != null && collider.m_Body.gameObject != collider.gameObject) s_Messages.Add((collider.m_Body.gameObject, message, value));
         }
 
         internal static void Simulate(float step)
@@ -70,7 +74,7 @@ namespace UnityEngine
                 foreach (var c in s_Colliders)
                 {
                     if ((object)c.m_Body != b || c.isTrigger) continue;
-                    low = MathF.Min(low, c.m_C.y - c.m_E.y - c.m_R);
+                    low = MathF.Min(low, c.m_Center.y - c.m_Extents.y - c.m_Radius);
                     ball |= c is SphereCollider;
                 }
                 if (low >= 0f) continue;
@@ -86,45 +90,52 @@ namespace UnityEngine
             {
                 Collider a = s_Colliders[i], b = s_Colliders[j];
                 if (a is WheelCollider || b is WheelCollider || (object)a.m_Body == b.m_Body) continue;
-                float depth = Depth(a, b, out var n);
+                float depth = Depth(a, b, out var normal);
                 // Unity's contact offset: shapes within 0.01 count as touching.
                 if (depth <= -0.01f) continue;
                 var key = (a, b);
                 if (a.isTrigger || b.isTrigger)
                 {
                     triggers.Add(key);
-                    if (!s_Triggers.Contains(key)) { Send(a, "OnTriggerEnter", b); Send(b, "OnTriggerEnter", a); }
+                    if (!s_Triggers.Contains(key))
+                    {
+                        Send(a, "OnTriggerEnter", b);
+                        Send(b, "OnTriggerEnter", a);
+                    }
                     Send(a, "OnTriggerStay", b);
                     Send(b, "OnTriggerStay", a);
                     continue;
                 }
-                Rigidbody ra = a.m_Body, rb = b.m_Body;
-                bool da = ra != null, db = rb != null;
-                if (!da && !db) continue;
+                Rigidbody bodyA = a.m_Body, bodyB = b.m_Body;
+                bool dynamicA = bodyA != null, dynamicB = bodyB != null;
+                if (!dynamicA && !dynamicB) continue;
                 touches.Add(key);
                 if (!s_Touches.Contains(key))
                 {
-                    var v = Velocity(a) - Velocity(b);
-                    var p = a.m_Box ? a.Closest(b.m_C) : b.Closest(a.m_C);
-                    Send(a, "OnCollisionEnter", new Collision { collider = b, relativeVelocity = v, contacts = new[] { new ContactPoint { point = p, normal = n } } });
-                    Send(b, "OnCollisionEnter", new Collision { collider = a, relativeVelocity = -v, contacts = new[] { new ContactPoint { point = p, normal = -n } } });
+                    var velocity = Velocity(a) - Velocity(b);
+                    Send(a, "OnCollisionEnter", new Collision { collider = b, relativeVelocity = velocity, contacts = new[] { new ContactPoint { normal = normal } } });
+                    Send(b, "OnCollisionEnter", new Collision { collider = a, relativeVelocity = -velocity, contacts = new[] { new ContactPoint { normal = -normal } } });
                 }
                 if (depth <= 0f) continue;
-                if (da && db)
+                if (dynamicA && dynamicB)
                 {
-                    float ia = 1f / ra.mass, ib = 1f / rb.mass, s = ia + ib;
-                    Move(ra, n * (depth * ia / s));
-                    Move(rb, n * (-depth * ib / s));
-                    float vn = Vector3.Dot(ra.velocity - rb.velocity, n);
-                    if (vn < 0f) { ra.velocity -= n * (vn * ia / s); rb.velocity += n * (vn * ib / s); }
+                    float inverseA = 1f / bodyA.mass, inverseB = 1f / bodyB.mass, inverseSum = inverseA + inverseB;
+                    Move(bodyA, normal * (depth * inverseA / inverseSum));
+                    Move(bodyB, normal * (-depth * inverseB / inverseSum));
+                    float approach = Vector3.Dot(bodyA.velocity - bodyB.velocity, normal);
+                    if (approach < 0f)
+                    {
+                        bodyA.velocity -= normal * (approach * inverseA / inverseSum);
+                        bodyB.velocity += normal * (approach * inverseB / inverseSum);
+                    }
                 }
                 else
                 {
-                    var body = da ? ra : rb;
-                    if (!da) n = -n;
-                    Move(body, n * depth);
-                    float vn = Vector3.Dot(body.velocity, n);
-                    if (vn < 0f) body.velocity -= n * (vn * (vn < -1f ? 1.5f : 1f));
+                    var body = dynamicA ? bodyA : bodyB;
+                    if (!dynamicA) normal = -normal;
+                    Move(body, normal * depth);
+                    float approach = Vector3.Dot(body.velocity, normal);
+                    if (approach < 0f) body.velocity -= normal * (approach * (approach < -1f ? 1.5f : 1f));
                 }
             }
             s_Triggers = triggers;
@@ -136,7 +147,7 @@ namespace UnityEngine
         }
 
         // Nearest collider hit by a sphere of the given radius swept from origin along direction.
-        static bool Cast(Vector3 origin, Vector3 dir, float distance, float radius, int layerMask, out RaycastHit hitInfo)
+        static bool Cast(Vector3 origin, Vector3 direction, float distance, float radius, int layerMask, out RaycastHit hitInfo)
         {
             hitInfo = default;
             float best = distance;
@@ -144,45 +155,54 @@ namespace UnityEngine
             {
                 if (!c.enabled || (layerMask & (1 << c.gameObject.layer)) == 0) continue;
                 c.Shape();
-                float t;
-                Vector3 n = Vector3.zero;
+                float hit;
+                Vector3 normal = Vector3.zero;
                 if (!c.m_Box)
                 {
-                    float r = c.m_R + radius;
-                    var oc = origin - c.m_C;
-                    float b = Vector3.Dot(oc, dir), q = oc.sqrMagnitude - r * r, disc = b * b - q;
-                    if (q <= 0f || disc < 0f) continue;
-                    t = -b - MathF.Sqrt(disc);
-                    if (t < 0f) continue;
-                    n = (origin + dir * t - c.m_C) / r;
+                    float reach = c.m_Radius + radius;
+                    var fromCenter = origin - c.m_Center;
+                    float along = Vector3.Dot(fromCenter, direction), inside = fromCenter.sqrMagnitude - reach * reach, discriminant = along * along - inside;
+                    if (inside <= 0f || discriminant < 0f) continue;
+                    hit = -along - MathF.Sqrt(discriminant);
+                    if (hit < 0f) continue;
+                    normal = (origin + direction * hit - c.m_Center) / reach;
                 }
                 else
                 {
                     float near = float.MinValue, far = float.MaxValue;
                     bool miss = false;
-                    for (int k = 0; k < 3 && !miss; k++)
+                    for (int axis = 0; axis < 3 && !miss; axis++)
                     {
-                        float o = Get(origin, k), d = Get(dir, k), lo = Get(c.m_C, k) - Get(c.m_E, k) - radius, hi = Get(c.m_C, k) + Get(c.m_E, k) + radius;
-                        if (MathF.Abs(d) < 1e-7f) { miss = o <= lo || o >= hi; continue; }
-                        float t1 = (lo - o) / d, t2 = (hi - o) / d;
-                        if (t1 > t2) (t1, t2) = (t2, t1);
-                        if (t1 > near) { near = t1; n = Axis(k, d > 0f ? -1f : 1f); }
-                        far = MathF.Min(far, t2);
+                        float start = Get(origin, axis), step = Get(direction, axis);
+                        float low = Get(c.m_Center, axis) - Get(c.m_Extents, axis) - radius, high = Get(c.m_Center, axis) + Get(c.m_Extents, axis) + radius;
+                        if (MathF.Abs(step) < 1e-7f)
+                        {
+                            miss = start <= low || start >= high;
+                            continue;
+                        }
+                        float enter = (low - start) / step, leave = (high - start) / step;
+                        if (enter > leave) (enter, leave) = (leave, enter);
+                        if (enter > near)
+                        {
+                            near = enter;
+                            normal = Axis(axis, step > 0f ? -1f : 1f);
+                        }
+                        far = MathF.Min(far, leave);
                     }
                     if (miss || near < 0f || near > far) continue;
-                    t = near;
+                    hit = near;
                 }
-                if (t > best) continue;
-                best = t;
-                hitInfo = new RaycastHit { point = origin + dir * t - n * radius, normal = n, collider = c };
+                if (hit > best) continue;
+                best = hit;
+                hitInfo = new RaycastHit { point = origin + direction * hit - normal * radius, normal = normal, collider = c };
             }
             return hitInfo.collider != null;
         }
 
         public static bool Linecast(Vector3 start, Vector3 end, out RaycastHit hitInfo, int layerMask = ~4)
         {
-            var d = end - start;
-            return Cast(start, d.normalized, d.magnitude, 0f, layerMask, out hitInfo);
+            var line = end - start;
+            return Cast(start, line.normalized, line.magnitude, 0f, layerMask, out hitInfo);
         }
 
         public static bool SphereCast(Ray ray, float radius, out RaycastHit hitInfo, float maxDistance = float.PositiveInfinity, int layerMask = ~4)

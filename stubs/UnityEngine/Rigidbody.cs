@@ -1,7 +1,7 @@
 // Stand-in for Unity's Rigidbody: a point mass with unit inertia, stepped by Physics.Simulate.
 namespace UnityEngine
 {
-    public enum ForceMode { Force, Acceleration, Impulse, VelocityChange }
+    public enum ForceMode { Force, Acceleration, VelocityChange }
 
     public class Rigidbody : Component
     {
@@ -18,7 +18,6 @@ namespace UnityEngine
             {
                 case ForceMode.Force: return f * (Time.fixedDeltaTime / mass);
                 case ForceMode.Acceleration: return f * Time.fixedDeltaTime;
-                case ForceMode.Impulse: return f / mass;
                 default: return f;
             }
         }
