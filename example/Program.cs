@@ -5,6 +5,7 @@ using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using CarSoccer;
 using UnityEngine;
@@ -136,6 +137,12 @@ public static class Program
                 else
                     go.GetComponent<Dropdown>().value = int.Parse(value, s_InvariantCulture);
                 break;
+            case "menu":
+                foreach (var c in go.GetComponents<MonoBehaviour>())
+                    foreach (var m in c.GetType().GetMethods(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic))
+                        if (m.GetCustomAttribute<ContextMenuAttribute>()?.itemName == value)
+                            m.Invoke(c, null);
+                break;
             default:
                 Console.Error.WriteLine("unknown command: " + line);
                 break;
@@ -167,13 +174,14 @@ public static class Program
         foreach (var s in Object.FindObjectsOfType<StadiumSelector>())
             o.WriteLine("stadium: " + string.Join(" ", s.StadiumModels.Where(m => m.activeSelf).Select(m => m.name)));
         foreach (var c in Object.FindObjectsOfType<CarController>())
-            o.WriteLine(string.Format(s_InvariantCulture, "car {0}: {1} {2} at {3} facing {4} speed {5:0.0}", c.name, c.photonView.OwnerName(),
-                c.Team, c.transform.position, c.transform.forward, c.GetComponent<Rigidbody>().velocity.magnitude));
+            o.WriteLine(string.Format(s_InvariantCulture, "car {0}: {1} {2} at {3} facing {4} speed {5:0.0} engine {6:0} rpm", c.name, c.photonView.OwnerName(),
+                c.Team, c.transform.position, c.transform.forward, c.GetComponent<Rigidbody>().velocity.magnitude, c.GetComponent<SCC_Audio>().m_EngineRpm));
         if (BallTakeover.Instance)
             o.WriteLine(string.Format(s_InvariantCulture, "ball: at {0} speed {1:0.0}", BallTakeover.Instance.transform.position,
                 BallTakeover.Instance.GetComponent<Rigidbody>().velocity.magnitude));
         foreach (var p in Object.FindObjectsOfType<BoostPickup>())
-            o.WriteLine("pickup: at " + p.transform.position);
+            if (p.GetComponent<Renderer>().enabled)
+                o.WriteLine("pickup: at " + p.transform.position);
         o.Flush();
     }
 }

@@ -207,7 +207,7 @@ static class World
         pre.PlayerListGO = Go("PlayerList", pre);
         pre.LineTemplate = Go("PlayerLine", pre.PlayerListGO).AddComponent<PlayerListLineUI>();
         pre.LineTemplate.PlayerNameText = Label("Player", pre.LineTemplate);
-        pre.WaitingForPlayersText = Label("Waiting", pre, "WAITING FOR PLAYERS...").gameObject;
+        pre.WaitingForPlayersText = Label("Waiting", pre.PlayerListGO, "WAITING FOR PLAYERS...").gameObject;
         pre.StartingText = Label("Starting", pre).gameObject;
         pre.CancelButton = Btn("Cancel", pre, gm.LoadMenuScene).gameObject;
         pre.TouchControls = touch.gameObject;

@@ -118,9 +118,7 @@ public class OfflineTests
             Assert.Equal(p.AccelerationMultiplier / 2, Get<Image>("Acceleration").fillAmount, 4);
             Assert.Equal(p.MaxSpeedMultiplier / 2, Get<Image>("MaxSpeed").fillAmount, 4);
             Assert.Equal(p.BrakeMultiplier / 2, Get<Image>("Brakes").fillAmount, 4);
-            Get<CarSelectionUI>("CarSelection").DebugAddMoney();
-            Assert.Equal("COINS: 100", Text("Coins"));
-        }), "tap Next", Do(() =>
+        }), "menu CarSelection add money", Do(() => Assert.Equal("COINS: 100", Text("Coins"))), "tap Next", Do(() =>
         {
             Assert.Equal("PRICE: FREE", Text("Price"));
             Assert.Equal("OWNED", Text("PurchaseText"));

@@ -6,6 +6,7 @@ using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Reflection;
 using System.Runtime.CompilerServices;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -249,7 +250,7 @@ public class OnlineTests
     {
         using var n = new Net();
         Vector3 start = default;
-        var at = new Regex(@"^(car MY CAR|ball).* at \(([^)]*)\).* speed (.*)", RegexOptions.Multiline);
+        var at = new Regex(@"^(car MY CAR|ball).* at \(([^)]*)\).* speed (\S*)", RegexOptions.Multiline);
         n.Play(n.Match(Until(() => GameManager.Instance.MyCar && !GameManager.IsStartingGame && Remote), () =>
         {
             start = Remote.transform.position;
@@ -262,6 +263,7 @@ public class OnlineTests
             Assert.True(Vector3.Distance(Remote.transform.position, new Vector3(m[0][0], m[0][1], m[0][2])) < 0.5f + 0.2f * m[0][3], "car off its owner's place");
             Assert.True(Vector3.Distance(BallTakeover.Instance.transform.position, new Vector3(m[1][0], m[1][1], m[1][2])) < 0.5f + 0.2f * m[1][3], "ball off its owner's place");
             Assert.False(BallTakeover.Instance.photonView.isMine);
+            Assert.True((float)typeof(SCC_Audio).GetField("m_EngineRpm", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Remote.GetComponent<SCC_Audio>()) > 2000, "remote engine note did not rise");
             var ball = BallTakeover.Instance.transform.position;
             var my = GameManager.Instance.MyCar;
             my.transform.position = new Vector3(ball.x, 0, ball.z + 3);

@@ -1,6 +1,7 @@
 // Stand-in for Unity's Time, Debug, Application, scenes, Resources, PlayerPrefs, camera, renderers, audio and ads.
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Text.Json;
@@ -89,7 +90,7 @@ namespace UnityEngine
                 if (s_Store != null) return s_Store;
                 s_File = Environment.GetEnvironmentVariable("PLAYERPREFS");
                 if (string.IsNullOrEmpty(s_File)) s_File = Path.Combine(Directory.GetCurrentDirectory(), "PlayerPrefs.txt");
-                s_Store = File.Exists(s_File) ? JsonSerializer.Deserialize<Store>(File.ReadAllText(s_File)) : new Store();
+                s_Store = File.Exists(s_File) && new FileInfo(s_File).Length > 0 ? JsonSerializer.Deserialize<Store>(File.ReadAllText(s_File)) : new Store();
                 // Unity also writes the prefs when the application quits.
                 AppDomain.CurrentDomain.ProcessExit += (s, e) => Save();
                 return s_Store;
@@ -170,7 +171,13 @@ namespace UnityEngine
     {
         public AudioClip clip;
         public float pitch = 1f;
-        public void Play() { }
+
+        // The phone's speaker: a sound is a line on standard error, as it is heard.
+        public void Play()
+        {
+            if (!AudioListener.pause)
+                Console.Error.WriteLine(string.Format(CultureInfo.InvariantCulture, "sound {0}: {1} pitch {2:0.00} volume {3:0.##}", name, clip.name, pitch, AudioListener.volume));
+        }
     }
 
     public static class AudioListener
@@ -226,7 +233,9 @@ namespace UnityEngine
     [AttributeUsage(AttributeTargets.Method)]
     public class ContextMenuAttribute : Attribute
     {
-        public ContextMenuAttribute(string itemName) { }
+        public ContextMenuAttribute(string itemName) { this.itemName = itemName; }
+
+        public string itemName { get; }
     }
 }
 
