@@ -174,8 +174,9 @@ public static class Program
         foreach (var s in Object.FindObjectsOfType<StadiumSelector>())
             o.WriteLine("stadium: " + string.Join(" ", s.StadiumModels.Where(m => m.activeSelf).Select(m => m.name)));
         foreach (var c in Object.FindObjectsOfType<CarController>())
-            o.WriteLine(string.Format(s_InvariantCulture, "car {0}: {1} {2} at {3} facing {4} speed {5:0.0} engine {6:0} rpm", c.name, c.photonView.OwnerName(),
-                c.Team, c.transform.position, c.transform.forward, c.GetComponent<Rigidbody>().velocity.magnitude, c.GetComponent<SCC_Audio>().m_EngineRpm));
+            o.WriteLine(string.Format(s_InvariantCulture, "car {0}: {1} {2} at {3} facing {4} speed {5:0.0} engine {6:0} rpm{7}", c.name, c.photonView.OwnerName(),
+                c.Team, c.transform.position, c.transform.forward, c.GetComponent<Rigidbody>().velocity.magnitude, c.GetComponent<SCC_Audio>().m_EngineRpm,
+                c.GetComponentInChildren<ParticleSystem>() ? " nitro" : ""));
         if (BallTakeover.Instance)
             o.WriteLine(string.Format(s_InvariantCulture, "ball: at {0} speed {1:0.0}", BallTakeover.Instance.transform.position,
                 BallTakeover.Instance.GetComponent<Rigidbody>().velocity.magnitude));

@@ -204,7 +204,7 @@ namespace CarSoccer
 
                         if (Physics.Linecast(carPointXZ + Vector3.up * m_RaycastHeight, targetPoint + Vector3.up * m_RaycastHeight, out RaycastHit half, m_BallLayerMask))
                         {
-                            targetPoint = t.point + Vector3.Cross(Vector3.up, t.normal) * m_Rigidbody.velocity.magnitude;
+                            targetPoint = half.point + Vector3.Cross(Vector3.up, half.normal) * m_Rigidbody.velocity.magnitude;
                         }
                     }
                 }

@@ -75,10 +75,10 @@ namespace CarSoccer
                     s_UI.FillAmount = m_Boost / kMaxBoost;
                 }
 
-                if (m_Boosting && !m_Particles.isPlaying)
+                if (m_Boosting && (!m_Particles.isPlaying || Time.time > m_RemoteNitroEndTime - 1.0f))
                 {
-                    // The RPC is sent only while the particles are not playing, so clients get one
-                    // effect start and not one per frame.
+                    // The RPC starts the effect and is sent again a second before the others' effect
+                    // would end, so clients get one refresh a second and not one per frame.
                     photonView.RPC("RpcNitro", PhotonTargets.All);
                 }
 

@@ -22,7 +22,7 @@ namespace CarSoccer
 		public Vector3 ForceDirection;
 
 		private bool m_CanDoubleJump;
-		private float m_FlipCheckStartTime;
+		private float m_FlipCheckStartTime = float.MaxValue;
 		private float m_LastJumpTime;
 		private SCC_Drivetrain m_Drivetrain;
 		private WheelCollider[] m_WheelColliders;

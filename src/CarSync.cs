@@ -76,7 +76,7 @@ namespace CarSoccer
                 var pos = wheelCollider.transform.TransformPoint(wheelCollider.center);
 
                 wheelModel.transform.position = pos;
-                wheelModel.transform.rotation = wheelCollider.transform.rotation * Quaternion.Euler(m_WheelRotation, steerAngle, wheelCollider.transform.rotation.z);
+                wheelModel.transform.rotation = wheelCollider.transform.rotation * Quaternion.Euler(m_WheelRotation, steerAngle, 0);
             }
         }
     }

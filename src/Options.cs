@@ -56,13 +56,14 @@ namespace CarSoccer
             float volume;
             Load(out volume, out quality);
 
-            // Set before listeners are added so loading saved values does not write them back.
-            QualityDropdown.value = quality;
-            VolumeSlider.value = volume;
-
             QualityDropdown.options.Clear();
             foreach (string name in QualitySettings.names)
                 QualityDropdown.options.Add(new Dropdown.OptionData() {text = name});
+
+            // Set once the options exist and before listeners are added, so loading saved values
+            // does not write them back; never chosen shows the active level.
+            QualityDropdown.value = quality == -1 ? QualitySettings.GetQualityLevel() : quality;
+            VolumeSlider.value = volume;
             QualityDropdown.onValueChanged.AddListener(OnQualitySelected);
             VolumeSlider.onValueChanged.AddListener(OnVolumeChanged);
         }

@@ -33,18 +33,22 @@ namespace CarSoccer
             else
                 UniversalInput.SetAxis("Vertical",0);
             // Jump and Camera are one-shot: the touch is consumed so a held finger fires only
-            // once.
+            // once, and the button is up again the next frame.
             if(JumpButton.Touched)
             {
                 UniversalInput.SetButton("Jump",true);
                 JumpButton.Touched = false;
             }
+            else
+                UniversalInput.SetButton("Jump",false);
 
             if(CameraButton.Touched)
             {
                 UniversalInput.SetButton("Camera",true);
                 CameraButton.Touched = false;
             }
+            else
+                UniversalInput.SetButton("Camera",false);
             // Nitro stays active while held.
             UniversalInput.SetButton("Nitro",NitroButton.Touched);
         }

@@ -48,9 +48,9 @@ namespace CarSoccer
 
         public static void SetButton(string btn,bool state)
         {
-            // Down state is cleared in LateUpdate, so it reads true only during the frame it was
-            // set.
-            s_ButtonsDown[btn] = state;
+            // Down state is set only when the button goes down and is cleared in LateUpdate, so it
+            // reads true only during the frame it was pressed.
+            s_ButtonsDown[btn] = state && !s_Buttons[btn];
             s_Buttons[btn] = state;
         }
 

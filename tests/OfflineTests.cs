@@ -129,7 +129,7 @@ public class OfflineTests
     [Fact]
     public void Job04_OptionsSavedAndApplied()
     {
-        Play("tap Options", "set Volume 0.25", "set Quality 1", Do(() =>
+        Play("tap Options", Do(() => Assert.Equal(QualitySettings.GetQualityLevel(), Get<Dropdown>("Quality").value)), "set Volume 0.25", "set Quality 1", Do(() =>
         {
             Assert.Equal(0.25f, AudioListener.volume);
             Assert.Equal(1, QualitySettings.GetQualityLevel());

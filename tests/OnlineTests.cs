@@ -272,6 +272,14 @@ public class OnlineTests
     }
 
     [Fact]
+    public void Nitro_ShowsOnTheOtherClientWhileItLasts()
+    {
+        using var n = new Net();
+        n.Play(n.Match(Until(() => GameManager.IsStartingGame), Until(() => !GameManager.IsStartingGame), 0.5,
+            () => GameManager.Instance.MyCar.GetComponent<CarBoost>().AddBoost(3), "press Nitro", 2.5, n.Shows("rpm nitro"), "release Nitro"));
+    }
+
+    [Fact]
     public void Stadium_IsTheSameForEveryClientOfARoom()
     {
         using var n = new Net();

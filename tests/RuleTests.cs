@@ -9,10 +9,15 @@ using Xunit;
 using static Game;
 
 // Sees UniversalInput from inside a frame, after TouchControls' Update and before the LateUpdates.
-class JumpProbe : MonoBehaviour
+class ButtonProbe : MonoBehaviour
 {
-    public readonly List<bool> Down = new List<bool>();
-    void Update() { Down.Add(UniversalInput.GetButtonDown("Jump")); }
+    public readonly List<bool> JumpDown = new List<bool>(), JumpHeld = new List<bool>(), NitroDown = new List<bool>();
+    void Update()
+    {
+        JumpDown.Add(UniversalInput.GetButtonDown("Jump"));
+        JumpHeld.Add(UniversalInput.GetButton("Jump"));
+        NitroDown.Add(UniversalInput.GetButtonDown("Nitro"));
+    }
 }
 
 public class RuleTests
@@ -170,10 +175,19 @@ public class RuleTests
     }
 
     [Fact]
-    public void JumpButtonDownLastsOneFrame()
+    public void ButtonsGoDownForOneFrameAndJumpIsUpAgain()
     {
-        JumpProbe probe = null;
-        Play("tap Training1", "wait 0.1", Do(() => probe = new GameObject("Probe").AddComponent<JumpProbe>()), "wait 0.05", "press Jump", "wait 0.05",
-            Do(() => Assert.Equal(new[] { false, false, false, true, false, false }, probe.Down)));
+        ButtonProbe probe = null;
+        Play("tap Training1", Kickoff, Do(() =>
+        {
+            My.GetComponent<CarBoost>().AddBoost(3);
+            probe = new GameObject("Probe").AddComponent<ButtonProbe>();
+        }), "wait 0.05", "press Jump", "press Nitro", "wait 0.05", Do(() =>
+        {
+            var once = new[] { false, false, false, true, false, false };
+            Assert.Equal(once, probe.JumpDown);
+            Assert.Equal(once, probe.JumpHeld);
+            Assert.Equal(once, probe.NitroDown);
+        }));
     }
 }

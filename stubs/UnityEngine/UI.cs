@@ -90,9 +90,9 @@ namespace UnityEngine.UI
             get { return m_Value; }
             set
             {
-                if (value == m_Value) return;
-                m_Value = value;
-                onValueChanged.Invoke(value);
+                if (value == m_Value || options.Count == 0) return;
+                m_Value = System.Math.Clamp(value, 0, options.Count - 1);
+                onValueChanged.Invoke(m_Value);
             }
         }
     }
